@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace Common
+{
+    /// <summary>
+    /// Each method starts the external encoder in a hidden window through the shell and waits for
+    /// it to exit.
+    /// </summary>
+    public static class Cffmpeg
+    {
+        //视频合并
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool MerGer(List<string> Files, String ToFilesPath, long FileLength = 0, bool delFiles = false)
+        {
+            try
+            {
+                NewC.CheckDownloadDir(ToFilesPath);//判断目录
+                // Timeout in ms comes from FileLength: above 214572800 it is 300000, above
+                // 114572800 it is 150000, otherwise 100000. The initial 60000 is always replaced.
+                int num = 60000;
+                if (FileLength > 214572800)
+                    num = 300000;
+                else if (FileLength > 114572800)
+                    num = 150000;
+                else
+                    num = 100000;
+
+                string str;
+                Process process;
+                // Repeats until one encoder run exits within the timeout. Each retry writes a new
+                // list file under a new random name and adds 600 ms to the wait.
+                while (true)
+                {
+                    str = PubliConfig.TempDir + "\\ffmpegGer" + new Random().NextDouble().ToString();
+                    NewC.CheckDownloadDir(str);
+                    File.WriteAllText(str, ListToString(Files));
+                    process = new Process();
+                    process.StartInfo.FileName = PubliConfig.FFMPEGFilePath;
+                    process.StartInfo.ErrorDialog = false;
+                    // The concat demuxer reads the list file, and "-safe 0" allows absolute paths
+                    // in it. The streams are copied without re-encoding, and aac_adtstoasc
+                    // rewrites ADTS AAC headers for the MP4 container.
+                    process.StartInfo.Arguments = string.Format(@"-f concat -safe 0 -i ""{0}"" -codec copy -bsf:a aac_adtstoasc ""{1}""", str, ToFilesPath);
+                    process.StartInfo.UseShellExecute = true;
+                    process.StartInfo.CreateNoWindow = false;
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Start();
+                    if (process.WaitForExit(num))
+                        break;
+                    num += 600;
+                }
+                process.Close();
+                // Pieces are removed only after the merge loop has ended. A failed delete is
+                // ignored so the remaining files are still tried.
+                if (delFiles)
+                {
+                    foreach (string file in Files)
+                    {
+                        try
+                        {
+                            File.Delete(file);
+                        }
+                        catch
+                        {
+                        }
+                    }
+                }
+                // True means the encoder exited within the timeout. False comes only from an
+                // exception along the way.
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+            }
+        }
+
+        #region 生成合并视频文件txt
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string ListToString(List<string> Files)
+        {
+            // One "file '<path>'" line per input, in list order, which fixes the order of the
+            // merged output.
+            StringBuilder stringBuilder = new StringBuilder();
+            foreach (string Value in Files)
+                stringBuilder.Append(string.Format("file '{0}'\r\n", Value));
+            return stringBuilder.ToString();
+        }
+        #endregion
+
+        //视频合并到音频
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool GetAudio(string FilesPath, string ToFilesPath, long Mp4FileLength)
+        {
+            NewC.CheckDownloadDir(ToFilesPath);//判断目录
+            int num = 0;
+            if (Mp4FileLength > 214572800)
+                num = 300000;
+            else if (Mp4FileLength > 114572800)
+                num = 150000;
+            else
+                num = 100000;
+            try
+            {
+                Process process;
+                string str1;
+                while (true)
+                {
+                    process = new Process();
+                    // Each attempt runs from its own copy of the encoder under a random file name,
+                    // giving that run a separate executable name.
+                    str1 = PubliConfig.TempDir + "\\" + "ffmpegGetAuClone" + new Random().NextDouble().ToString() + ".exe";
+                    File.Copy(PubliConfig.FFMPEGFilePath, str1);
+                    Thread.Sleep(1000);
+                    process.StartInfo.FileName = str1;
+                    // h264_mp4toannexb converts the H.264 stream from MP4 framing to Annex B start
+                    // codes.
+                    process.StartInfo.Arguments = string.Format("-i \"{0}\" -vcodec copy -acodec copy -vbsf h264_mp4toannexb \"{1}\"", FilesPath, ToFilesPath);
+                    process.StartInfo.ErrorDialog = false;
+                    process.StartInfo.UseShellExecute = true;
+                    process.StartInfo.CreateNoWindow = false;
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.Start();
+                    if (process.WaitForExit(num))
+                        break;
+                    // After a timeout the wait grows by 600 ms, and the next attempt uses another
+                    // fresh copy.
+                    num += 600;
+                    Kill(str1.Replace(".exe", ""));
+                }
+                process.Close();
+                try
+                {
+                    // Failure to delete the copy does not change the result.
+                    File.Delete(str1);
+                }
+                catch
+                {
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        //格式化Mp4
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void FormatMp4(string FilePath)
+        {
+            try
+            {
+                // Remuxes into FilePath + ".tmp", deletes the original, then renames the result,
+                // so the file keeps its original name. The wait has no timeout.
+                string destFileName = FilePath + ".tmp";
+                Process process = new Process();
+                process.StartInfo.FileName = PubliConfig.FFMPEGFilePath;
+                process.StartInfo.Arguments = string.Format("-i \"{0}\" -codec copy \"{1}\"", FilePath, destFileName);
+                process.StartInfo.ErrorDialog = false;
+                process.StartInfo.UseShellExecute = true;
+                process.StartInfo.CreateNoWindow = false;
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.Start();
+                process.WaitForExit();
+                process.Close();
+                Thread.Sleep(2000);
+                File.Delete(FilePath);
+                Thread.Sleep(1000);
+                File.Move(destFileName, FilePath);
+            }
+            catch
+            {
+            }
+        }
+
+        #region flvToMp4 格式转换
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void FlvToMp4(string FlvFilePath)
+        {
+            try
+            {
+                // The output name appends ".mp4", so "a.flv" becomes "a.flv.mp4". The source is
+                // deleted afterwards.
+                string destFileName = FlvFilePath + ".mp4";
+                Process process = new Process();
+                string ss = PubliConfig.TempDir + "\\" + "flvToMp4" + new Random().NextDouble().ToString() + ".exe";
+                File.Copy(PubliConfig.FFMPEGFilePath,ss);
+                Thread.Sleep(1000);
+                process.StartInfo.FileName = ss;
+                process.StartInfo.Arguments = string.Format("-i \"{0}\" -codec copy \"{1}\"", FlvFilePath, destFileName);
+                process.StartInfo.ErrorDialog = false;
+                process.StartInfo.UseShellExecute = true;
+                process.StartInfo.CreateNoWindow = false;
+                process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                process.Start();
+                process.WaitForExit();
+                process.Close();
+                Thread.Sleep(2000);
+                try
+                {
+                    File.Delete(ss);
+                }
+                catch { }
+                File.Delete(FlvFilePath);
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+        /// <summary>
+        /// 通过进程名称结束进程
+        /// </summary>
+        /// <param name="name">进程名称</param>
+        /// <returns>操作结果</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool Kill(string name)
+        {
+            try
+            {
+                // The lookup matches process names without extension, and every match is killed.
+                // The first exception returns false, and later matches are left running.
+                Process[] processes = Process.GetProcessesByName(name);
+                foreach ( Process process in processes)
+                {
+                    process.Kill();
+                }
+                return true;
+            }
+            catch 
+            {
+                return false;
+            }
+        }
+    }
+}
