@@ -66,7 +66,7 @@ namespace Common
         /// <param name="Cookie"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string POST_HTTP(string url, string PostData, string Cookie, bool retError)
+        public static string POST_HTTP(string url, string PostData, string Cookie = "", bool retError = false)
         {
             try
             {
@@ -167,7 +167,7 @@ namespace Common
         /// <param name="weiyi">尾部偏移量</param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetString(string shuju, string tou, string wei, bool pd, int weiyi = 0)
+        public static string GetString(string shuju, string tou, string wei, bool pd = false, int weiyi = 0)
         {
             try
             {
@@ -312,7 +312,7 @@ namespace Common
         /// <param name="code"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string Get_MD5(string str, bool code)
+        public static string Get_MD5(string str, bool code = false)
         {
             if (code)
             {
