@@ -180,12 +180,12 @@ namespace Common
                 if (pd)
                 {
                     string shuju2 = shuju.Substring(shuju.IndexOf(tou), shuju.Length - shuju.IndexOf(tou));
-                    shuju1 = shuju2.Substring(0, shuju2.IndexOf(wei) + weiyi + wei.Length);
+                    shuju1 = shuju2.Substring(0, shuju2.IndexOf(wei, tou.Length) + weiyi + wei.Length);
                 }
                 else
                 {
                     string shuju2 = shuju.Substring(shuju.IndexOf(tou), shuju.Length - shuju.IndexOf(tou));
-                    shuju1 = shuju2.Substring(0, shuju2.IndexOf(wei) + weiyi + wei.Length);
+                    shuju1 = shuju2.Substring(0, shuju2.IndexOf(wei, tou.Length) + weiyi + wei.Length);
                     if (tou.Length >= wei.Length)
                     {
                         shuju1 = shuju1.Replace(tou, "").Replace(wei, "").Trim();
