@@ -1,6 +1,12 @@
 # Sourced by tests/run.sh and example/run.sh: start_site starts the stand-in (out/Site/Site.exe)
 # on two free local ports and points http_proxy at it; stop_site ends it.
-free_port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])'; }
+free_port() {
+  local p
+  while :; do
+    p=$((20000 + RANDOM % 40000))
+    (exec 3<>"/dev/tcp/127.0.0.1/$p") 2>/dev/null || { echo "$p"; return; }
+  done
+}
 start_site() {
   SITE_PORT=$(free_port); HELPER_PORT=$(free_port)
   mono out/Site/Site.exe "$SITE_PORT" "$HELPER_PORT" > out/site.log 2>&1 &

@@ -243,10 +243,6 @@ namespace Dal
                     }
                     if (tmpDurl.Count > 0) SetParseType(CID, "movie");
                 }
-                else
-                {
-                    if (tmpDurl.Count > 0) SetParseType(CID, "bigVip");
-                }
             }
 
             if (tmpDurl.Count == 0)

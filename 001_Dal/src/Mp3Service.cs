@@ -52,10 +52,13 @@ namespace Dal
             int CID = (int)(o as object[])[0];
             int Type = (int)(o as object[])[1];
             string key = string.Format("{0}{1}", CID, Type);
-            if (PubliConfig.analysisClickList.Contains(key))
-                return;
-            else
-                PubliConfig.analysisClickList.Add(key);
+            lock (PubliConfig.analysisClickList)
+            {
+                if (PubliConfig.analysisClickList.Contains(key))
+                    return;
+                else
+                    PubliConfig.analysisClickList.Add(key);
+            }
             NewC.POST_HTTP(string.Format("{0}://app.stats-server.example/Analysis/Click", PubliConfig.HttpProt), string.Format("&CID={0}&Type={1}", CID, Type));
         }
 
