@@ -39,7 +39,7 @@ namespace Common
                 // list file under a new random name and adds 600 ms to the wait.
                 while (true)
                 {
-                    str = PubliConfig.TempDir + "\\ffmpegGer" + new Random().NextDouble().ToString();
+                    str = PubliConfig.TempDir + "ffmpegGer" + new Random().NextDouble().ToString();
                     NewC.CheckDownloadDir(str);
                     File.WriteAllText(str, ListToString(Files));
                     process = new Process();
@@ -167,7 +167,7 @@ namespace Common
                 string destFileName = FilePath + ".tmp";
                 Process process = new Process();
                 process.StartInfo.FileName = PubliConfig.FFMPEGFilePath;
-                process.StartInfo.Arguments = string.Format("-i \"{0}\" -codec copy \"{1}\"", FilePath, destFileName);
+                process.StartInfo.Arguments = string.Format("-i \"{0}\" -codec copy -f mp4 \"{1}\"", FilePath, destFileName);
                 process.StartInfo.ErrorDialog = false;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.CreateNoWindow = false;

@@ -35,7 +35,7 @@ namespace Common
         {
             Process process = new Process();
             process.StartInfo.FileName = CurlPath;
-            process.StartInfo.Arguments = string.Format("\"{0}\" -o {1} --url {2}", Gzip ? "--compressed" : "", QuoteArg(FilePath), QuoteArg(Url));
+            process.StartInfo.Arguments = string.Format("{0} -o {1} --url {2}", Gzip ? "--compressed" : "", QuoteArg(FilePath), QuoteArg(Url));
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.Start();
             process.WaitForExit();

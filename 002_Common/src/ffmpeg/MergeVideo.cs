@@ -54,7 +54,7 @@ namespace Common.ffmpeg
             fromFilePath = _fromFilePath;
             saveFilePath = _saveFilePath;
             length = _length;
-            tempFilePath = string.Format("{0}\\{1}_{2}", Path.GetDirectoryName(saveFilePath), PubliConfig.Random, Path.GetExtension(saveFilePath));
+            tempFilePath = string.Format("{0}/{1}_{2}", Path.GetDirectoryName(saveFilePath), PubliConfig.Random, Path.GetExtension(saveFilePath));
         }
         
         public MergeVideo(List<string> _files, string _saveFilePath)
@@ -76,7 +76,7 @@ namespace Common.ffmpeg
             p = new Process();
 
 
-            string fromfilesinfo = string.Format("{0}\\files_{1}.txt", PubliConfig.TempDir, PubliConfig.Random);
+            string fromfilesinfo = string.Format("{0}files_{1}.txt", PubliConfig.TempDir, PubliConfig.Random);
             NewC.CheckDownloadDir(fromfilesinfo);
             File.WriteAllText(fromfilesinfo, ListToString(_files));
             
@@ -90,7 +90,7 @@ namespace Common.ffmpeg
             }
             length = length / 1024;
 
-            tempFilePath = string.Format("{0}\\{1}_{2}", Path.GetDirectoryName(saveFilePath), PubliConfig.Random, Path.GetExtension(saveFilePath));
+            tempFilePath = string.Format("{0}/{1}_{2}", Path.GetDirectoryName(saveFilePath), PubliConfig.Random, Path.GetExtension(saveFilePath));
         }
 
         private string ListToString(List<string> Files)

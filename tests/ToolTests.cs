@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
+using Common;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J4 curl and plain downloads, J5 ffmpeg work, J6 danmaku, and FfmpegIsReady.</summary>
+    public class ToolTests
+    {
+        static readonly string Dir = Path.Combine(Path.GetTempPath(), "tool-tests");
+
+        public ToolTests()
+        {
+            Standin.Use();
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
+            Directory.CreateDirectory(Dir);
+        }
+
+        static string Run(string exe, string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(exe, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                return err;
+            }
+        }
+
+        static string Clip(string name, int seconds)
+        {
+            string path = Path.Combine(Dir, name);
+            Run("ffmpeg", string.Format("-y -f lavfi -i testsrc=size=64x48:rate=10:duration={0} -f lavfi -i sine=duration={0} -c:v libx264 -pix_fmt yuv420p -c:a aac -shortest \"{1}\"", seconds, path));
+            return path;
+        }
+
+        static double Seconds(string path)
+        {
+            Match m = Regex.Match(Run("ffmpeg", "-i \"" + path + "\""), @"Duration: (\d+):(\d+):([\d.]+)");
+            return m.Success ? TimeSpan.FromHours(int.Parse(m.Groups[1].Value)).TotalSeconds + int.Parse(m.Groups[2].Value) * 60 + double.Parse(m.Groups[3].Value, System.Globalization.CultureInfo.InvariantCulture) : 0;
+        }
+
+        [Fact]
+        public void Curl_DownloadsAWholeFile()
+        {
+            string path = Path.Combine(Dir, "whole.mp4");
+            Curl.DownFile("http://cdn.standin.example/20001.mp4", path);
+            Assert.Equal(Standin.Media("20001.mp4"), File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void Curl_DownloadsARange_AndFetchesAShortPieceAgain()
+        {
+            byte[] clip = Standin.Media("20001.mp4");
+            string tempName;
+            Assert.True(Curl.DownFile("http://cdn.standin.example/20001.mp4", Path.Combine(Dir, "range"), new long[] { 100, 1099 }, 1, 1, 0, out tempName));
+            Assert.Equal(new ArraySegment<byte>(clip, 100, 1000), File.ReadAllBytes(tempName));
+
+            // A curl that writes nothing leaves the piece short: the .NET fallback fetches it.
+            Assert.True(Curl.DownFile("http://cdn.standin.example/20001.mp4", Path.Combine(Dir, "short"), new long[] { 0, 499 }, 1, 1, 0, out tempName, "/bin/true"));
+            Assert.Equal(new ArraySegment<byte>(clip, 0, 500), File.ReadAllBytes(tempName));
+        }
+
+        [Fact]
+        public void NewC_DownFile_SavesTheFile()
+        {
+            string path = Path.Combine(Dir, "plain", "cover.png");
+            NewC.DownFile("http://cdn.standin.example/cover10001.png", path);
+            Assert.Equal(Standin.Media("cover10001.png"), File.ReadAllBytes(path));
+            Assert.False(File.Exists(path + ".tmp"));
+        }
+
+        [Fact]
+        public void Cffmpeg_MergesRemuxesAndConverts()
+        {
+            string a = Clip("a.mp4", 1), b = Clip("b.mp4", 2), merged = Path.Combine(Dir, "merged.mp4");
+            Assert.True(Cffmpeg.MerGer(new List<string> { a, b }, merged));
+            Assert.InRange(Seconds(merged), 2.8, 3.3);
+
+            string ts = Path.Combine(Dir, "a.ts");
+            Assert.True(Cffmpeg.GetAudio(a, ts, new FileInfo(a).Length));
+            Assert.InRange(Seconds(ts), 0.8, 1.3);
+
+            long before = new FileInfo(b).Length;
+            Cffmpeg.FormatMp4(b);
+            Assert.InRange(Seconds(b), 1.8, 2.3);
+            Assert.False(File.Exists(b + ".tmp"));
+
+            string flv = Path.Combine(Dir, "c.flv");
+            Run("ffmpeg", "-y -i \"" + a + "\" -c copy \"" + flv + "\"");
+            Cffmpeg.FlvToMp4(flv);
+            Assert.True(File.Exists(flv + ".mp4"));
+            Assert.False(File.Exists(flv));
+        }
+
+        static void WaitUntil(Func<bool> complete)
+        {
+            Standin.WaitFor(complete, 60);
+            Assert.True(complete());
+        }
+
+        [Fact]
+        public void FfmpegClasses_ReachComplete()
+        {
+            string a = Clip("a.mp4", 1), b = Clip("b.mp4", 2);
+
+            var merge = new Common.ffmpeg.MergeVideo(a, Path.Combine(Dir, "remuxed.mp4"), 1);
+            merge.Start();
+            WaitUntil(() => merge.isExit);
+            Assert.InRange(Seconds(Path.Combine(Dir, "remuxed.mp4")), 0.8, 1.3);
+
+            var format = new Common.ffmpeg.FormatMp4(b);
+            format.Start();
+            WaitUntil(() => format.isComplete);
+            Assert.InRange(Seconds(b), 1.8, 2.3);
+
+            string flv = Path.Combine(Dir, "d.flv");
+            Run("ffmpeg", "-y -i \"" + a + "\" -c copy \"" + flv + "\"");
+            var toMp4 = new Common.ffmpeg.FlvToMp4(flv);
+            toMp4.Start();
+            WaitUntil(() => toMp4.isExit);
+            Assert.True(File.Exists(flv + ".mp4"));
+            Assert.False(File.Exists(flv));
+
+            string mp3 = Path.Combine(Dir, "a.mp3");
+            var audio = new Common.ffmpeg.GenMp3File(a, mp3);
+            audio.Start();
+            WaitUntil(() => audio.isComplete);
+            Assert.False(audio.isError);
+            Assert.Equal(100, audio.progress);
+            Assert.InRange(Seconds(mp3), 0.8, 1.3);
+        }
+
+        [Fact]
+        public void FfmpegClasses_ReportAnErrorWhenFfmpegCannotStart()
+        {
+            string ffmpeg = PubliConfig.FFMPEGFilePath;
+            PubliConfig.FFMPEGFilePath = Path.Combine(Dir, "missing-ffmpeg");
+            try
+            {
+                var audio = new Common.ffmpeg.GenMp3File(Clip("a.mp4", 1), Path.Combine(Dir, "a.mp3"));
+                audio.Start();
+                WaitUntil(() => audio.isComplete);
+                Assert.True(audio.isError);
+                Assert.NotEqual("", audio.errStr);
+            }
+            finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
+        }
+
+        [Fact]
+        public void FfmpegIsReady_OnlyForTheCopyThatTheHostPublishes()
+        {
+            Assert.True(NewC.FfmpegIsReady());
+            string ffmpeg = PubliConfig.FFMPEGFilePath;
+            PubliConfig.FFMPEGFilePath = PubliConfig.CurlPath;
+            try { Assert.False(NewC.FfmpegIsReady()); }
+            finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
+        }
+
+        [Fact]
+        public void Danmaku_IsSavedAndConvertedToAss()
+        {
+            string xml = Path.Combine(Dir, "20001.xml");
+            Assert.True(Helper.DownloadXmlFile(xml, 20001));
+            Assert.Contains("<d p=\"1.2,5,25,16711680,", File.ReadAllText(xml));
+            string[] ass = File.ReadAllLines(Path.ChangeExtension(xml, ".ass"));
+            Assert.Contains("[Events]", ass);
+            Assert.Equal(3, Array.FindAll(ass, l => l.StartsWith("Dialogue:")).Length);
+            Assert.Contains(ass, l => l.StartsWith("Dialogue: 2,0:00:01.20,0:00:05.20,") && l.Contains("\\an8") && l.Contains("\\c&H0000FF&") && l.EndsWith("顶部红色"));
+            Assert.Contains(ass, l => l.StartsWith("Dialogue: 2,0:00:00.50,0:00:08.50,") && l.Contains("\\move(") && l.EndsWith("第一条弹幕"));
+
+            string unknown = Path.Combine(Dir, "999.xml");
+            Assert.True(Helper.DownloadXmlFile(unknown, 999));
+            Assert.Contains("<error>-404</error>", File.ReadAllText(unknown));
+        }
+    }
+}
