@@ -362,7 +362,7 @@ namespace Dal
         {
             if (Mid < 0)
             {
-                BilibiliUserInfo uinfo = new BilibiliUserInfo();
+                BilibiliUserInfo uinfo = Common.PublicVar.UserInfo;
                 Mid = uinfo.Mid;
             }
 
@@ -420,7 +420,7 @@ namespace Dal
             Dictionary<string, Dictionary<string, string>> t = new Dictionary<string, Dictionary<string, string>>();
             while (page > 0)
             {
-                string url = string.Format("{0}://api.bilibili.com/medialist/gateway/base/spaceDetail?media_id={1}&tid=0&is_space=0&keyword=&jsonp=jsonp&ps=30&direction=0&pn={2}&order=0&type=0&order_avg=0", new object[] { Common.PubliConfig.HttpProt, FidArry["-1"]["Mid"], Fid, page });
+                string url = string.Format("{0}://api.bilibili.com/medialist/gateway/base/spaceDetail?media_id={2}&tid=0&is_space=0&keyword=&jsonp=jsonp&ps=30&direction=0&pn={3}&order=0&type=0&order_avg=0", new object[] { Common.PubliConfig.HttpProt, FidArry["-1"]["Mid"], Fid, page });
                 string data = Common.NewC.GET_HTTP(url, Common.PubliConfig.BilibiliCookie, false);
                 var obj = JsonToDictionary.JSONToObject<Dictionary<string, object>>(data);
                 if (obj["code"].ToString() == "0")
@@ -466,7 +466,7 @@ namespace Dal
         {
             if (Mid < 0)
             {
-                BilibiliUserInfo uinfo = new BilibiliUserInfo();
+                BilibiliUserInfo uinfo = Common.PublicVar.UserInfo;
                 Mid = uinfo.Mid;
             }
             int page = 0, count = 0;

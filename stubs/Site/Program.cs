@@ -141,11 +141,12 @@ namespace Site
                     if (req.HttpMethod != "HEAD") res.OutputStream.Write(a.Body, 0, a.Body.Length);
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is IOException || e is HttpListenerException))
             {
                 Console.Error.WriteLine(e);
                 try { res.StatusCode = 500; } catch { }
             }
+            catch { }
             finally
             {
                 try { res.Close(); } catch { }
@@ -181,6 +182,7 @@ namespace Site
                 try
                 {
                     string line = new StreamReader(stream, Encoding.UTF8).ReadLine();
+                    if (line == null) return; // a probe that only connects
                     string[] request = line.Split('\t');
                     Answer a = Handle("GET", new Uri(request[2]), "", "");
                     stream.Write(a.Body, 0, a.Body.Length);
@@ -227,9 +229,9 @@ namespace Site
         {
             string token = Guid.NewGuid().ToString("N");
             lock (locker) sessions[token] = u.mid;
-            a.Cookies.Add(string.Format("DedeUserID={0}; Path=/", u.mid));
-            a.Cookies.Add(string.Format("SESSDATA={0}; Path=/", token));
-            a.Cookies.Add(string.Format("bili_jct={0}; Path=/", token.Substring(0, 8)));
+            a.Cookies.Add(string.Format("DedeUserID={0}; path=/", u.mid));
+            a.Cookies.Add(string.Format("SESSDATA={0}; path=/", token));
+            a.Cookies.Add(string.Format("bili_jct={0}; path=/", token.Substring(0, 8)));
             return a;
         }
 
@@ -408,11 +410,12 @@ namespace Site
             {
                 case "/captcha":
                     {
-                        string sid = Get(cookies, "sid"), text;
+                        // A captcha belongs to the visitor's sid cookie, or to the cookies it already has.
+                        string sid = CaptchaKey(cookies), text;
                         Answer a = new Answer("", "image/png");
                         lock (locker)
                         {
-                            if (sid == "") { sid = Guid.NewGuid().ToString("N").Substring(0, 12); a.Cookies.Add("DedeUserID=" + sid + "; Path=/"); }
+                            if (sid == "") { sid = Guid.NewGuid().ToString("N").Substring(0, 12); a.Cookies.Add("DedeUserID=" + sid + "; path=/"); }
                             captchas[sid] = lastCaptcha = text = random.Next(1000, 9999).ToString();
                         }
                         a.Body = CaptchaImage(text);
@@ -427,7 +430,7 @@ namespace Site
                 case "/login/dologin":
                     {
                         string captcha;
-                        lock (locker) captchas.TryGetValue(Get(cookies, "sid"), out captcha);
+                        lock (locker) captchas.TryGetValue(CaptchaKey(cookies), out captcha);
                         if (captcha == null || captcha != Get(form, "captcha"))
                             return new Answer(Json(new Dictionary<string, object> { { "code", -105 }, { "message", "验证码错误" }, { "ts", Stamp() } }));
                         string plain = "";
@@ -469,6 +472,11 @@ namespace Site
                     }
             }
             return new Answer("not found", "text/plain") { Status = 404 };
+        }
+
+        static string CaptchaKey(Dictionary<string, string> cookies)
+        {
+            return cookies.ContainsKey("sid") ? cookies["sid"] : string.Join(";", cookies.Select(c => c.Key + "=" + c.Value));
         }
 
         static long Stamp() { return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds; }

@@ -26,7 +26,7 @@ namespace Dal.bi
 
         private static void Init()
         {
-            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}passport.bilibili.com/captcha?" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
+            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}://passport.bilibili.com/captcha?" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
             httpWebRequestGet.Headers.Add("Cookie", StrCookie);
             using (HttpWebResponse httpWebResponseGet = (HttpWebResponse)httpWebRequestGet.GetResponse())
             {
@@ -57,16 +57,16 @@ namespace Dal.bi
 
         private static string GetPublicKey(out string hash) 
         {
-            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}passport.bilibili.com/login?act=getkey&r=" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
+            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}://passport.bilibili.com/login?act=getkey&r=" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
             httpWebRequestGet.Headers.Add("Cookie", StrCookie);
             using (HttpWebResponse httpWebResponseGet = (HttpWebResponse)httpWebRequestGet.GetResponse())
             {
                 StreamReader reader = new StreamReader(httpWebResponseGet.GetResponseStream(), Encoding.Default);
                 string ret = reader.ReadToEnd();
-                string hashStr = NewC.GetString(ret, "\"hash\":\"", "\"", false, 0);
-                hash = NewC.GetString(ret, "\"key\":\"", "\"}", false, 0);
+                string keyStr = NewC.GetString(ret, "\"key\":\"", "\"}", false, 0);
+                hash = NewC.GetString(ret, "\"hash\":\"", "\"", false, 0);
                 SetCookie(httpWebResponseGet.Cookies);
-                return hashStr;
+                return keyStr;
             }
         }
 
@@ -85,7 +85,7 @@ namespace Dal.bi
         public static Bitmap GetVerCodeImage()
         {
             Init();
-            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}passport.bilibili.com/captcha?" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
+            HttpWebRequest httpWebRequestGet = (HttpWebRequest)WebRequest.Create(string.Format("{0}://passport.bilibili.com/captcha?" + new Random().NextDouble().ToString(), PubliConfig.HttpProt));
             httpWebRequestGet.Referer = @"http://passport.bilibili.com/login";
             httpWebRequestGet.Headers.Add("Accept-Language", PubliConfig.Accept_Language);
             httpWebRequestGet.UserAgent = PubliConfig.HTTP_UserAgent;
@@ -110,7 +110,7 @@ namespace Dal.bi
         public static Bitmap GetQrImage()
         {
                 Init();
-                string strJson = NewC.GET_HTTP(string.Format("{0}passport.bilibili.com/qrcode/getLoginUrl", PubliConfig.HttpProt), "", false);
+                string strJson = NewC.GET_HTTP(string.Format("{0}://passport.bilibili.com/qrcode/getLoginUrl", PubliConfig.HttpProt), "", false);
 
                 Dictionary<string, object> Dictrt = JsonToDictionary.JSONToObject<Dictionary<string, object>>(strJson);
                 if (Dictrt["code"].ToString() == "0")
@@ -134,7 +134,7 @@ namespace Dal.bi
         {
             if (!string.IsNullOrEmpty(oauthKey))
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}passport.bilibili.com/qrcode/getLoginInfo", PubliConfig.HttpProt));
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}://passport.bilibili.com/qrcode/getLoginInfo", PubliConfig.HttpProt));
                 request.Method = "POST";
                 request.KeepAlive = true;
                 request.Referer = @"https://passport.bilibili.com/ajax/miniLogin/minilogin";
@@ -219,7 +219,7 @@ namespace Dal.bi
             Password = RSAFromPkcs8.encryptData(hash + Password, key, "");
             string strPar = string.Format("userid={0}&pwd={1}&captcha={2}&keep=true&act=login", HttpUtility.UrlEncode(UserName, Encoding.UTF8), HttpUtility.UrlEncode(Password,Encoding.UTF8), Code);
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}passport.bilibili.com/login/dologin", PubliConfig.HttpProt));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}://passport.bilibili.com/login/dologin", PubliConfig.HttpProt));
             if (PubliConfig.Debug)
             {
                 File.WriteAllText("\\Log\\LoginPar.txt", strPar);

@@ -29,7 +29,7 @@ namespace Dal.bi
                 {
                     string com = NewC.GET_HTTP("http://account.bilibili.com/home/userInfo", PubliConfig.BilibiliCookie, false); //com
 
-                    string room = NewC.GET_HTTP(string.Format("{0}api.bilibili.com/User/getUserInfo?ts=", PubliConfig.HttpProt), PubliConfig.BilibiliCookie, false); //room
+                    string room = NewC.GET_HTTP(string.Format("{0}://api.bilibili.com/User/getUserInfo?ts=", PubliConfig.HttpProt), PubliConfig.BilibiliCookie, false); //room
 
                     Dictionary<string, object> Dictcom = JsonToDictionary.JSONToObject<Dictionary<string, object>>(com);
                     Dictionary<string, object> Dictroom = JsonToDictionary.JSONToObject<Dictionary<string, object>>(room);
