@@ -128,7 +128,7 @@ namespace Dal
 
                 string html = Common.NewC.GET_HTTP(url, Common.PubliConfig.BilibiliCookie, Common.PubliConfig.Debug);
 
-                string jsonData = NewC.GetString(html, "<script>window.__INITIAL_STATE__=", "</script>") + ";(function(){var s;(s=document.currentScript||document.scripts[document.scripts.length-1]).parentNode.removeChild(s);}());";
+                string jsonData = NewC.GetString(html, "<script>window.__INITIAL_STATE__=", ";(function(){");
 
                 Dictionary<string, object> reJson = Common.JsonToDictionary.JSONToObject<Dictionary<string, object>>(jsonData);
 
