@@ -21,6 +21,73 @@ namespace Tests
             Assert.Equal("|", Restarted.Run(r => r.HistoryList()));
         }
 
+        [Fact]
+        public void History_KeepsTheNewestFirst_AKeyOnce_AtMost100()
+        {
+            History.DeleteAllHistory();
+            for (int av = 1; av <= 105; av++) History.AddHistory(av, "video", "v" + av);
+            History.AddHistory(50, "video", "again");
+            Assert.Equal(100, PublicVar.histroyList.Count);
+            Assert.Equal(100, PublicVar.histroy.Count);
+            Assert.Equal("video_50", PublicVar.histroyList[0]);
+            Assert.Equal("video_105", PublicVar.histroyList[1]);
+            Assert.Single(PublicVar.histroyList, "video_50");
+            Assert.DoesNotContain("video_5", PublicVar.histroyList);
+            Assert.Equal("video_6", PublicVar.histroyList.Last());
+
+            History.DeleteHistory("video_105");
+            Assert.DoesNotContain("video_105", PublicVar.histroyList);
+            Assert.False(PublicVar.histroy.ContainsKey("video_105"));
+            History.DeleteAllHistory();
+        }
+
+        [Fact]
+        public void Language_ChosenTable_FallsBackToTheDefault_AndTxtFilesOverride()
+        {
+            Directory.CreateDirectory(PubliConfig.LanguageDir);
+            File.WriteAllText(PubliConfig.LanguageDir + @"\ja_jp.txt", "{\"Homepage\":\"ホーム\"}");
+            File.WriteAllText(PubliConfig.LanguageSaveFile, "ja_jp");
+            Assert.Equal("ホーム|名称|", Restarted.Run(r => r.Messages(new[] { "Homepage", "Name", "no such key" })));
+            Assert.True(File.Exists(PubliConfig.LanguageDir + @"\zh_hk.txt"));
+            Assert.Contains("Adres domeny", File.ReadAllText(PubliConfig.LanguageDir + @"\en_us.txt"));
+
+            File.WriteAllText(PubliConfig.LanguageSaveFile, "en_us");
+            Assert.Equal("Adres domeny|主页", Restarted.Run(r => r.Messages(new[] { "menu_adres", "Homepage" })));
+            File.WriteAllText(PubliConfig.LanguageSaveFile, "xx_yy");
+            Assert.Equal("主页", Restarted.Run(r => r.Messages(new[] { "Homepage" })));
+            Directory.Delete(PubliConfig.LanguageDir.Replace('\\', '/'), true);
+            File.Delete(PubliConfig.LanguageSaveFile);
+        }
+
+        [Fact]
+        public void Desktop_ShortcutIsWrittenAndRemoved()
+        {
+            string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop) + "/哔哩哔哩工具箱.lnk";
+            new Desktop().CreateShortCut();
+            Assert.Contains("TargetPath=" + System.Windows.Forms.Application.ExecutablePath, File.ReadAllText(path));
+            new Desktop().RemoveShortCut();
+            Assert.False(File.Exists(path));
+        }
+
+        [Fact]
+        public void Settings_GiveWorkingFolders_LogDataOnce_AndTaskLogs()
+        {
+            foreach (string dir in new[] { PubliConfig.ConfigDir, PubliConfig.LogDir, PubliConfig.TempDir, PubliConfig.DownloadDir, PubliConfig.OrderExeDir })
+                Assert.True(Directory.Exists(dir), dir);
+            Assert.True(File.Exists(PubliConfig.FFMPEGFilePath) && File.Exists(PubliConfig.CurlPath) && File.Exists(PubliConfig.Danmu2AssFilePath));
+
+            PubliConfig.ShowLog = true;
+            PubliConfig.LogData = "a line";
+            Assert.Equal("a line", PubliConfig.LogData);
+            Assert.Equal("", PubliConfig.LogData);
+            PubliConfig.ShowLog = false;
+
+            string log = PubliConfig.LogDir + @"\77-1-2.log";
+            File.Delete(log);
+            NewC.SetLog(77, 2, 1, "started");
+            Assert.EndsWith("] : started", File.ReadAllText(log));
+        }
+
         static JJ_DownInfo Task(int cid, bool is1080P = false)
         {
             return new JJ_DownInfo() { Pinfo = new BilibiliPInfo() { Av = 1, Cid = cid, P = 1, Name = "n", PName = "p" }, is1080P = is1080P };

@@ -35,13 +35,13 @@ namespace Common
                 // Init runs once, on the first lookup.
                 if (first) Init();
 
-                ConfigurationManager.AppSettings["Default"] = "Default";
+                string defaultLanguage = ConfigurationManager.AppSettings["Default"] ?? "Default";
 
                 // The language name is case-sensitive and read from the file untrimmed, so any
                 // extra whitespace also selects Default.
                 if (!language.ContainsKey(PubliConfig.Language))
                 {
-                    return language[ConfigurationManager.AppSettings["Default"]][Key].Replace("\r", "");
+                    return language[defaultLanguage][Key].Replace("\r", "");
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace Common
                     }
                     else
                     {
-                        return language[ConfigurationManager.AppSettings["Default"]][Key].Replace("\r", "");
+                        return language[defaultLanguage][Key].Replace("\r", "");
                     }
 
                 }

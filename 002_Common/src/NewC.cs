@@ -1056,7 +1056,7 @@ namespace Common
         public static string GetFileImage(string Url, bool CutEllipse = false)
         {
             RestClient client = new RestClient(Url) { UserAgent = PubliConfig.HTTP_UserAgent, ReadWriteTimeout = 15000, Timeout = 15000 };
-            string TempPath = PubliConfig.TempDir + "\\" + PubliConfig.Random;
+            string TempPath = PubliConfig.TempDir + PubliConfig.Random;
             var request = new RestRequest(Method.GET);
             IRestResponse response = client.Execute(request);
             byte[] mGif = response.RawBytes;
