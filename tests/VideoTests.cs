@@ -112,6 +112,28 @@ namespace Tests
         }
 
         [Fact]
+        public void MulitThreadDownload_Stop_EndsItUnfinished()
+        {
+            PubliConfig.NewMaxSpeed = 0.001f; // about one 10 KB read a second
+            try
+            {
+                string savePath = Path.Combine(PubliConfig.DownloadDir, "j3-stopped.mp4");
+                File.Delete(savePath);
+                MulitThreadDownload d = new MulitThreadDownload(savePath, new JJ_DownInfo() { Pinfo = new BilibiliPInfo() { Av = 10002, Cid = 20003, P = 1 } });
+                d.Start();
+                Standin.WaitFor(() => d.progress > 0, 20);
+                System.Threading.Thread.Sleep(1500);
+                d.Stop();
+                System.Threading.Thread.Sleep(3000);
+                Assert.True(d.isExit);
+                Assert.False(d.isComplete);
+                Assert.InRange(d.progress, 1, 99);
+                Assert.False(File.Exists(savePath));
+            }
+            finally { PubliConfig.NewMaxSpeed = 0; }
+        }
+
+        [Fact]
         public void Mp3Url_GivesTheSitesAnswer()
         {
             ReturnData known = Mp3Service.GetMp3Url(20001);
