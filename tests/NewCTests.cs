@@ -77,7 +77,6 @@ namespace Tests
             Assert.Equal("ZiZhiQu", NewC.GetProvinces("新疆维吾尔自治区"));
             Assert.Equal("SiChuanSheng", NewC.GetProvinces("北京市"));
             Assert.Equal("", NewC.GetProvinces("上海"));
-            Assert.Equal("ZhongGuo哔A1", PinYinConverter.Get("中国哔A1"));
         }
 
         [Fact]

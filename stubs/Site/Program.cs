@@ -255,7 +255,7 @@ namespace Site
                 case "api.bilibili.com/x/web-interface/card":
                     {
                         User up = UserOf(q.ContainsKey("mid") ? Int(q, "mid") : Int(form, "mid"));
-                        return up == null ? Error(-404, "用户不存在") : Ok(new { mid = up.mid, name = up.uname, face = Cdn("face" + up.mid + ".png"), sign = up.sign });
+                        return up == null ? Error(-404, "用户不存在") : Ok(new { face = Cdn("face" + up.mid + ".png") });
                     }
                 case "api.bilibili.com/archive_stat/stat":
                     return new Answer("") { Status = 302, Location = "http://api.bilibili.com/view?aid=" + Int(q, "aid") };
@@ -358,12 +358,10 @@ namespace Site
             xml.AppendFormat("<chatid>{0}</chatid><mission>0</mission><maxlimit>1000</maxlimit><source>k-v</source>\n", cid);
             int n = 0;
             foreach (object[] c in list ?? new List<object[]>())
-                xml.AppendFormat("<d p=\"{0},{1},{2},{3},1560000000,0,abcdef{4},{4}\">{5}</d>\n", Convert.ToDouble(c[0]).ToString(System.Globalization.CultureInfo.InvariantCulture), c[1], c[2], c[3], ++n, SecurityElement(c[4].ToString()));
+                xml.AppendFormat("<d p=\"{0},{1},{2},{3},1560000000,0,abcdef{4},{4}\">{5}</d>\n", Convert.ToDouble(c[0]).ToString(System.Globalization.CultureInfo.InvariantCulture), c[1], c[2], c[3], ++n, System.Security.SecurityElement.Escape(c[4].ToString()));
             xml.Append("</i>");
             return new Answer(xml.ToString(), "text/xml; charset=utf-8");
         }
-
-        static string SecurityElement(string text) { return System.Security.SecurityElement.Escape(text); }
 
         static string Pem()
         {
@@ -519,8 +517,7 @@ namespace Site
 
         static Dictionary<string, object> EpisodeOf(Episode e, int index)
         {
-            Video v = VideoOf(e.av);
-            return new Dictionary<string, object> { { "id", e.ep_id }, { "aid", e.av }, { "cid", e.cidFromPagelist ? 0 : e.cid }, { "title", e.title }, { "episodeID", index }, { "cover", Cdn("cover" + e.av + ".png") } };
+            return new Dictionary<string, object> { { "id", e.ep_id }, { "aid", e.av }, { "cid", e.cidFromPagelist ? 0 : e.cid }, { "title", e.title }, { "episodeID", index } };
         }
 
         static Dictionary<string, object> MediaInfo(Season s)
@@ -575,7 +572,7 @@ namespace Site
             {
                 Season s = SeasonOf(Int(q, "season_id"));
                 return new Answer(Json(new Dictionary<string, object> { { "code", s == null ? -404 : 0 },
-                    { "result", s == null ? new List<object>() : s.episodes.Select(e => (object)new { ep_id = e.ep_id, cid = e.cid, aid = e.av, page = 1 }).ToList() } }));
+                    { "result", s == null ? new List<object>() : s.episodes.Select(e => (object)new { ep_id = e.ep_id, cid = e.cid }).ToList() } }));
             }
             return new Answer(notFound, "text/html; charset=utf-8") { Status = 404 };
         }
@@ -592,11 +589,11 @@ namespace Site
                 {
                     id = v.av, link = "http://www.bilibili.com/video/av" + v.av, title = v.title, playCount = v.plays, upper = new { mid = v.mid, name = UserOf(v.mid).uname }
                 }).ToList();
-                return Ok(new { medias = medias, info = new { id = f.media_id, title = f.name, media_count = f.videos.Count } });
+                return Ok(new { medias = medias });
             }
             User owner = UserOf(Int(q, "mid"));
             if (owner == null) return Error(-404, "用户不存在");
-            return Ok(owner.folders.Select(f => new { code = f.media_id, fid = f.fid, name = f.name, count = f.videos.Count, mid = owner.mid }).ToList());
+            return Ok(owner.folders.Select(f => new { code = f.media_id, fid = f.fid, name = f.name, count = f.videos.Count }).ToList());
         }
 
         /// <summary>arc/search: an uploader's videos, newest first, in pages of 30.</summary>
@@ -606,7 +603,7 @@ namespace Site
             List<Video> all = cat.videos.Where(v => v.mid == mid).OrderByDescending(v => v.created).ToList();
             var vlist = all.Skip((Math.Max(1, pn) - 1) * 30).Take(30).Select(v => new
             {
-                id = v.av, aid = v.av, title = v.title, created = (long)(DateTime.Parse(v.created) - new DateTime(1970, 1, 1)).TotalSeconds, play = v.plays
+                id = v.av, title = v.title, created = (long)(DateTime.Parse(v.created) - new DateTime(1970, 1, 1)).TotalSeconds
             }).ToList();
             return Ok(new { pn = pn, ps = 30, count = all.Count, vlist = vlist });
         }
