@@ -10,12 +10,14 @@ using Xunit;
 namespace Tests
 {
     /// <summary>J8 password sign-in, J9 QR sign-in, J10 account, J11 favourites, J12 uploader's videos, J14 live.</summary>
-    public class AccountTests
+    public class AccountTests : System.IDisposable
     {
         public AccountTests() { Standin.Use(); }
 
+        public void Dispose() { PublicVar.UserInfo = new BilibiliUserInfo() { UName = "" }; }
+
         /// <summary>Signs in as the catalogue's user "tester" (mid 1001) through the captcha and password.</summary>
-        static string SignIn(string password = "pass-1001")
+        internal static string SignIn(string password = "pass-1001")
         {
             Login.GetVerCodeImage();
             return Login.LoginBilibili("tester", password, Standin.Ask("captcha"));
@@ -33,6 +35,7 @@ namespace Tests
             Assert.Equal("", Bilibili.Login("tester", "pass-1001", Standin.Ask("captcha")));
             Assert.Contains("SESSDATA=", PubliConfig.BilibiliCookie);
             Assert.Equal(PubliConfig.BilibiliCookie, Aes.Decrypt_AES(System.IO.File.ReadAllText(PubliConfig.BilibiliCookieFilePath)));
+            Assert.Contains("DedeUserID=1001", Restarted.Run(r => r.SignIn()).Split(';'));
         }
 
         [Fact]
@@ -67,23 +70,42 @@ namespace Tests
         }
 
         [Fact]
+        public void SignedInAccount_ReachesTheCallsThatReadIt()
+        {
+            Assert.Equal("64", Quality(20001));
+            SignIn();
+            new User().GetUserInfo();
+            Assert.Equal("80", Quality(20001));
+
+            var folders = Bilibili.GetFolderList(-1);
+            Assert.Equal("1001", folders["-1"]["Mid"]);
+            Assert.Equal("默认收藏夹", folders["2"]["name"]);
+            Assert.Equal("10003", Bilibili.GetUpVideoList(-1).Values.Single()["id"]);
+
+            new Live().Start();
+            Standin.WaitFor(() => Standin.Ask("live?mid=1001").Contains("heart"), 30);
+            string records = Standin.Ask("live?mid=1001");
+            Assert.Contains("sign ", records);
+            Assert.Contains("heart ", records);
+        }
+
+        static string Quality(int cid)
+        {
+            Bilibili.GetDownInfo(cid, false);
+            return Standin.Ask("quality?cid=" + cid);
+        }
+
+        [Fact]
         public void Favourites_FoldersAndTheirVideos()
         {
-            PublicVar.UserInfo = new BilibiliUserInfo() { Mid = 1001, UName = "测试用户" };
-            try
-            {
-                var folders = Bilibili.GetFolderList();
-                Assert.Equal("1001", folders["-1"]["Mid"]);
-                Assert.Equal("默认收藏夹", folders["2"]["name"]);
-                Assert.Equal("音乐", folders["1"]["name"]);
+            var folders = Bilibili.GetFolderList(1001);
+            Assert.Equal("音乐", folders["1"]["name"]);
 
-                var videos = Bilibili.GetFolderVideo(folders, "2");
-                Assert.Equal(new[] { "10001", "10002", "10003" }, videos.Values.Select(v => v["id"]));
-                Assert.Equal("上传者", videos["1"]["name"]);
-                Assert.Equal(new[] { "10002" }, Bilibili.GetFolderVideo(folders, "2", true).Values.Select(v => v["id"]));
-                Assert.Null(Bilibili.GetFolderVideo(folders, "9"));
-            }
-            finally { PublicVar.UserInfo = new BilibiliUserInfo() { UName = "" }; }
+            var videos = Bilibili.GetFolderVideo(folders, "2");
+            Assert.Equal(new[] { "10001", "10002", "10003" }, videos.Values.Select(v => v["id"]));
+            Assert.Equal("上传者", videos["1"]["name"]);
+            Assert.Equal(new[] { "10002" }, Bilibili.GetFolderVideo(folders, "2", true).Values.Select(v => v["id"]));
+            Assert.Null(Bilibili.GetFolderVideo(folders, "3"));
         }
 
         [Fact]
@@ -91,22 +113,6 @@ namespace Tests
         {
             var videos = Bilibili.GetUpVideoList(1002);
             Assert.Equal(new[] { "10005", "10004", "10002", "10001" }, videos.Values.Select(v => v["id"]));
-            PublicVar.UserInfo = new BilibiliUserInfo() { Mid = 1001, UName = "测试用户" };
-            try { Assert.Equal("10003", Bilibili.GetUpVideoList().Values.Single()["id"]); }
-            finally { PublicVar.UserInfo = new BilibiliUserInfo() { UName = "" }; }
-        }
-
-        [Fact]
-        public void Live_SignsAndSendsTheHeartbeat()
-        {
-            SignIn();
-            PublicVar.UserInfo = new BilibiliUserInfo() { Mid = 1001, UName = "测试用户" };
-            new Live().Start();
-            Standin.WaitFor(() => Standin.Ask("live?mid=1001").Contains("heart"), 30);
-            string records = Standin.Ask("live?mid=1001");
-            Assert.Contains("sign ", records);
-            Assert.Contains("heart ", records);
-            PublicVar.UserInfo = new BilibiliUserInfo() { UName = "" };
         }
     }
 }

@@ -59,6 +59,7 @@ namespace Tests
         public string HistoryList() { return string.Join(",", PublicVar.histroyList) + "|" + string.Join(",", PublicVar.histroy.Values); }
         public string DownList() { return JsonToDictionary.ObjectToJSON(DownListInfo.downListInfo); }
         public string Cookie() { return new Dal.bi.User().IsLogin + "|" + PubliConfig.BilibiliCookie; }
+        public string SignIn() { Standin.Use(); AccountTests.SignIn(); return PubliConfig.BilibiliCookie; }
         public string Messages(string[] keys) { return string.Join("|", System.Array.ConvertAll(keys, Language.GetMsg)); }
     }
 }

@@ -36,10 +36,15 @@ namespace Tests
         }
 
         [Fact]
-        public void VideoInfo_NeedingSignIn_SaysSignedOut()
+        public void VideoInfo_NeedingSignIn_ReadSignedIn_OrSaysSignedOut()
         {
-            PubliConfig.BilibiliCookie = "";
+            AccountTests.SignIn();
             BilibiliVideo v = Bilibili.GetVideoInfo(10003);
+            Assert.Equal("会员才能看的视频", v.Title);
+            Assert.Equal(20004, v.DownLoadData.Single().Cid);
+
+            PubliConfig.BilibiliCookie = "";
+            v = Bilibili.GetVideoInfo(10003);
             Assert.Equal("账户未登陆", v.Title);
             Assert.Empty(v.DownLoadData);
         }

@@ -4,7 +4,8 @@
 // Common.SocketClient asks. Runs reach it as an HTTP proxy (http_proxy=http://127.0.0.1:PORT):
 // it dispatches on the host and path of each request and computes every answer from
 // catalogue.json beside it. Its media are made at start with ffmpeg. The host stub.local lets
-// tests read what it recorded (the last captcha text, clicks, live sign-ins and heartbeats).
+// tests read what it recorded (the last captcha text, clicks, live sign-ins and heartbeats,
+// the quality last asked for a cid).
 // Usage: mono Site.exe PORT [HELPER_PORT]
 using System;
 using System.Collections.Generic;
@@ -55,6 +56,7 @@ namespace Site
         static readonly Dictionary<string, int> qrKeys = new Dictionary<string, int>();
         static readonly Dictionary<string, int> clicks = new Dictionary<string, int>();
         static readonly List<string> liveRecords = new List<string>();
+        static readonly Dictionary<string, string> qualities = new Dictionary<string, string>();
         static string lastCaptcha = "";
         static string ffmpegMd5 = "";
 
@@ -248,6 +250,7 @@ namespace Site
                 string file = Path.Combine(mediaDir, Path.GetFileName(path));
                 return File.Exists(file) ? new Answer("") { FilePath = file, Type = "application/octet-stream" } : new Answer("not found", "text/plain") { Status = 404 };
             }
+            if (q.ContainsKey("qn")) lock (locker) qualities[Get(q, "cid")] = Get(q, "qn");
             switch (host + path)
             {
                 case "api.bilibili.com/x/v2/view": return VideoApi(Int(q, "id"));
@@ -278,6 +281,7 @@ namespace Site
                     return Ok(null);
                 case "app.stats-server.example/ffmpeg.md5": return new Answer(ffmpegMd5, "text/plain");
                 case "stub.local/clicks": lock (locker) return new Answer((clicks.ContainsKey(Get(q, "key")) ? clicks[Get(q, "key")] : 0).ToString(), "text/plain");
+                case "stub.local/quality": lock (locker) return new Answer(qualities.ContainsKey(Get(q, "cid")) ? qualities[Get(q, "cid")] : "", "text/plain");
                 case "stub.local/captcha": lock (locker) return new Answer(lastCaptcha, "text/plain");
                 case "stub.local/live": lock (locker) return new Answer(Json(liveRecords.Where(r => r.EndsWith(":" + Get(q, "mid"))).ToList()));
             }
@@ -293,7 +297,9 @@ namespace Site
 
         static string Options(Video v)
         {
-            return string.Concat(v.parts.Select(p => string.Format("<option value='{0}'data-cid='{1}'>", p.name, p.cid)));
+            // The page's option values are plain words: a part whose name is not one is named by its number.
+            return string.Concat(v.parts.Select((p, i) => string.Format("<option value='{0}'data-cid='{1}'>",
+                System.Text.RegularExpressions.Regex.IsMatch(p.name, "^[a-zA-Z0-9_-]+$") ? p.name : "P" + (i + 1), p.cid)));
         }
 
         /// <summary>The view API as Data.ParseData reads it; the parts ride along as the page's options.</summary>
@@ -302,7 +308,7 @@ namespace Site
             Video v = VideoOf(av);
             if (v == null) return Error(-404, "视频不存在");
             if (!v.api) return Error(-500, "解析失败");
-            if (v.needLogin) return new Answer(Json(new Dictionary<string, object> { { "code", -403 }, { "status", 41 } }));
+            if (v.needLogin) return Error(-403, "请求错误，请使用其他工具来解析"); // the cookie-less API can't serve it: the code falls back to the page
             User up = UserOf(v.mid);
             string text = Json(new Dictionary<string, object> {
                 { "code", 0 }, { "title", v.title }, { "desc", v.desc }, { "author", up.uname }, { "mid", up.mid }, { "face", Cdn("face" + up.mid + ".png") },

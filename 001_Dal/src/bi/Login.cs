@@ -52,7 +52,7 @@ namespace Dal.bi
                     DedeUserID__ckMd5 = item.Value;
                 }
             }
-            StrCookie = string.Format("sid={0};DedeUserID__ckMd5={1}", sid, DedeUserID__ckMd5);
+            StrCookie = string.Format("sid={0};DedeUserID__ckMd5={1};", sid, DedeUserID__ckMd5);
         }
 
         private static string GetPublicKey(out string hash) 

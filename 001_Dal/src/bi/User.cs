@@ -76,6 +76,7 @@ namespace Dal.bi
                         };
                         PubliConfig.BilibiliIsLogin = true;
                         this.IsLogin = true;
+                        PublicVar.UserInfo = User;
                         return User;
                     }
                     else
