@@ -54,7 +54,7 @@ namespace Tests
             File.WriteAllText(PubliConfig.LanguageSaveFile, "en_us");
             Assert.Equal("Adres domeny|主页", Restarted.Run(r => r.Messages(new[] { "menu_adres", "Homepage" })));
             File.WriteAllText(PubliConfig.LanguageSaveFile, "xx_yy");
-            Assert.Equal("主页", Restarted.Run(r => r.Messages(new[] { "Homepage" })));
+            Assert.Equal("主页|磁盘容量不足！", Restarted.Run(r => r.Messages(new[] { "Homepage", "磁盘容量不足！" })));
             Directory.Delete(PubliConfig.LanguageDir.Replace('\\', '/'), true);
             File.Delete(PubliConfig.LanguageSaveFile);
         }

@@ -23,6 +23,7 @@ namespace Tests
             Assert.Equal("123", NewC.GetString("k:123", "k:", ""));
             Assert.Equal("abc", NewC.GetString("{\"hash\":\"abc\",\"key\":1}", "\"hash\":\"", "\""));
             Assert.Equal("", NewC.GetString("abc", "[", "]"));
+            Assert.Equal("1:中文%", NewC.ToGB2312("1:%u4E2D%u6587%%26"));
         }
 
         [Fact]
@@ -114,6 +115,7 @@ namespace Tests
 
             Bitmap cover = NewC.GetBytesImage("http://cdn.standin.example/cover10001.png");
             Assert.Equal(new Size(64, 48), cover.Size);
+            Assert.Equal(new Size(1, 1), NewC.GetBytesImage("http://localhost:1/no-answer.png").Size);
             Bitmap face = NewC.GetBytesImage("http://cdn.standin.example/face1001.png", true);
             Assert.Equal(0, face.GetPixel(0, 0).A);
             Assert.NotEqual(0, face.GetPixel(32, 24).A);

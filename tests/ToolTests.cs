@@ -96,6 +96,15 @@ namespace Tests
             Assert.False(File.Exists(flv));
         }
 
+        /// <summary>An ffmpeg that waits a second before it ends, so that the classes read all it printed.</summary>
+        static string SlowFfmpeg()
+        {
+            string slow = Path.Combine(Dir, "slow-ffmpeg");
+            File.WriteAllText(slow, "#!/bin/sh\n/usr/bin/ffmpeg \"$@\"\nsleep 1\n");
+            Run("chmod", "+x " + slow);
+            return slow;
+        }
+
         static void WaitUntil(Func<bool> complete)
         {
             Standin.WaitFor(complete, 60);
@@ -106,6 +115,19 @@ namespace Tests
         public void FfmpegClasses_ReachComplete()
         {
             string a = Clip("a.mp4", 1), b = Clip("b.mp4", 2);
+            var list = new Common.ffmpeg.MergeVideo(new List<string> { Clip("l1.mp4", 1), Clip("l2.mp4", 2) }, Path.Combine(Dir, "list.mp4"));
+            list.Start();
+            WaitUntil(() => list.isExit);
+            Assert.InRange(Seconds(Path.Combine(Dir, "list.mp4")), 2.8, 3.3);
+
+            string ffmpeg = PubliConfig.FFMPEGFilePath;
+            PubliConfig.FFMPEGFilePath = SlowFfmpeg();
+            try { Convert(a, b); }
+            finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
+        }
+
+        static void Convert(string a, string b)
+        {
 
             var merge = new Common.ffmpeg.MergeVideo(a, Path.Combine(Dir, "remuxed.mp4"), 1);
             merge.Start();
@@ -116,6 +138,7 @@ namespace Tests
             format.Start();
             WaitUntil(() => format.isComplete);
             Assert.InRange(Seconds(b), 1.8, 2.3);
+            Assert.InRange(format.progress, 50, 100);
 
             string flv = Path.Combine(Dir, "d.flv");
             Run("ffmpeg", "-y -i \"" + a + "\" -c copy \"" + flv + "\"");
@@ -124,6 +147,7 @@ namespace Tests
             WaitUntil(() => toMp4.isExit);
             Assert.True(File.Exists(flv + ".mp4"));
             Assert.False(File.Exists(flv));
+            Assert.InRange(toMp4.progress, 50, 100);
 
             string mp3 = Path.Combine(Dir, "a.mp3");
             var audio = new Common.ffmpeg.GenMp3File(a, mp3);
@@ -131,16 +155,25 @@ namespace Tests
             WaitUntil(() => audio.isComplete);
             Assert.False(audio.isError);
             Assert.Equal(100, audio.progress);
+            Assert.EndsWith("秒 (100%)", audio.progressStr);
             Assert.InRange(Seconds(mp3), 0.8, 1.3);
         }
 
         [Fact]
-        public void FfmpegClasses_ReportAnErrorWhenFfmpegCannotStart()
+        public void FfmpegClasses_ReportAnError_WhenFfmpegCannotStart_OrTheMp3IsShort()
         {
-            string ffmpeg = PubliConfig.FFMPEGFilePath;
-            PubliConfig.FFMPEGFilePath = Path.Combine(Dir, "missing-ffmpeg");
+            string quiet = Path.Combine(Dir, "quiet.mp4"), ffmpeg = PubliConfig.FFMPEGFilePath;
+            Run("ffmpeg", "-y -f lavfi -i testsrc=size=64x48:rate=10:duration=3 -f lavfi -i sine=duration=1 -c:v libx264 -pix_fmt yuv420p -c:a aac \"" + quiet + "\"");
+            PubliConfig.FFMPEGFilePath = SlowFfmpeg();
             try
             {
+                var shortMp3 = new Common.ffmpeg.GenMp3File(quiet, Path.Combine(Dir, "quiet.mp3"));
+                shortMp3.Start();
+                WaitUntil(() => shortMp3.isComplete);
+                Assert.True(shortMp3.isError);
+                Assert.Equal("生成的MP3文件不完整: 源文件3秒, MP3文件1秒", shortMp3.errStr);
+
+                PubliConfig.FFMPEGFilePath = Path.Combine(Dir, "missing-ffmpeg");
                 var audio = new Common.ffmpeg.GenMp3File(Clip("a.mp4", 1), Path.Combine(Dir, "a.mp3"));
                 audio.Start();
                 WaitUntil(() => audio.isComplete);

@@ -425,7 +425,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ToGB2312(string str)
         {
-            MatchCollection matchs = Regex.Matches(str, @"%[uU]([0-9a-fA-F]{4})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            MatchCollection matchs = Regex.Matches(str, @"%[uU]([0-9a-fA-F]{2})([0-9a-fA-F]{2})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             byte[] bts = new byte[2];
             foreach (Match m in matchs)
             {
@@ -1016,7 +1016,7 @@ namespace Common
             request.AddHeader("Referer", "http://www.bilibili.com/");
             IRestResponse response = client.Execute(request);
             byte[] mGif = response.RawBytes;
-            if (mGif == null) return new Bitmap(0, 0);
+            if (mGif == null) return new Bitmap(1, 1);
             MemoryStream mStream = new MemoryStream(mGif);
             Image img = Image.FromStream(mStream);
             if (CutEllipse)

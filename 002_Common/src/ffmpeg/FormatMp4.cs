@@ -119,7 +119,7 @@ namespace Common.ffmpeg
                     }
 
                     //抓取视频大小信息   size= N/A time=01:36:01.63 bitrate= 0.0kbits/s
-                    matchs = Regex.Matches(line.ToLower(), @"size= (\S+) time=([0-9\:\.]+) bitrate");
+                    matchs = Regex.Matches(line.ToLower(), @"size=\s*(\S+) time=([0-9\:\.]+) bitrate");
                     if (matchs.Count > 0)
                     {
                         long _nowLength = StrTimeToSecond(matchs[0].Groups[2].Value);
@@ -153,8 +153,8 @@ namespace Common.ffmpeg
 
         private long StrTimeToSecond(string time)
         {
-            time = "1900-1-1/" + time;
-            return NewC.ConvertDateTimeInt(Convert.ToDateTime(time).AddHours(8));
+            string[] hms = time.Split(':');
+            return (long)(Convert.ToInt64(hms[0]) * 3600 + Convert.ToInt64(hms[1]) * 60 + Convert.ToDouble(hms[2], System.Globalization.CultureInfo.InvariantCulture));
         }
     }
     #endregion

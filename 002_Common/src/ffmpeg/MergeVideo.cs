@@ -119,7 +119,7 @@ namespace Common.ffmpeg
             try
             {
                 p.StartInfo.FileName = ffmpegFilePath;
-                p.StartInfo.Arguments = String.Format("-i \"{0}\" -vcodec copy -f mp4 \"{1}\"", fromFilePath, tempFilePath);
+                p.StartInfo.Arguments = String.Format("{2}-i \"{0}\" -vcodec copy -f mp4 \"{1}\"", fromFilePath, tempFilePath, files.Count > 0 ? "-f concat -safe 0 " : "");
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardError = true;
