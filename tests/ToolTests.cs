@@ -122,13 +122,12 @@ namespace Tests
 
             string ffmpeg = PubliConfig.FFMPEGFilePath;
             PubliConfig.FFMPEGFilePath = SlowFfmpeg();
-            try { Convert(a, b); }
+            try { RunTheClasses(a, b); }
             finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
         }
 
-        static void Convert(string a, string b)
+        static void RunTheClasses(string a, string b)
         {
-
             var merge = new Common.ffmpeg.MergeVideo(a, Path.Combine(Dir, "remuxed.mp4"), 1);
             merge.Start();
             WaitUntil(() => merge.isExit);
