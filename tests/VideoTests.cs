@@ -32,7 +32,9 @@ namespace Tests
             Assert.Equal("只有网页的视频", v.Title);
             Assert.Equal("接口出错时从网页读取", v.Description);
             Assert.Equal("上传者", v.Up);
-            Assert.Equal(20003, v.DownLoadData.Single().Cid);
+            Assert.EndsWith("face1002.png", v.UpImage);
+            Assert.Equal(20003, v.DownLoadData.Single().Cid); // from the page that its part's link leads to
+            Assert.Equal("1:Only", v.DownLoadData.Single().PName);
         }
 
         [Fact]
@@ -61,7 +63,7 @@ namespace Tests
             Assert.Equal(1, durl.Order);
             Assert.Equal(2000, durl.Length);
             Assert.Equal(Standin.Media(cid + ".mp4").Length, durl.Size);
-            Assert.Equal(new[] { "http://cdn.standin.example/" + cid + ".mp4", "http://cdn2.standin.example/" + cid + ".mp4" }, durl.Urls);
+            Assert.Equal(new[] { "gone", "cdn", "cdn2" }.Select(h => "http://" + h + ".standin.example/" + cid + ".mp4"), durl.Urls);
             Assert.Equal(parseType, PublicVar.ParseType[cid]);
             Assert.Single(Bilibili.GetDownInfo(cid).Durls);
         }
@@ -126,8 +128,8 @@ namespace Tests
                 File.Delete(savePath);
                 MulitThreadDownload d = new MulitThreadDownload(savePath, new JJ_DownInfo() { Pinfo = new BilibiliPInfo() { Av = 10002, Cid = 20003, P = 1 } });
                 d.Start();
-                Standin.WaitFor(() => d.progress > 0, 20);
-                System.Threading.Thread.Sleep(1500);
+                Standin.WaitFor(() => d.progress > 50, 20); // both halves under way
+                d.isPause = true; // the pause that the download's own loops read; Stop's aborts alone don't end a thread under Mono
                 d.Stop();
                 System.Threading.Thread.Sleep(3000);
                 Assert.True(d.isExit);
@@ -136,6 +138,33 @@ namespace Tests
                 Assert.False(File.Exists(savePath));
             }
             finally { PubliConfig.NewMaxSpeed = 0; }
+        }
+
+        [Fact]
+        public void MulitThreadDownload_APieceThatFails_PausesAndLogsIt()
+        {
+            string media = Path.Combine(Path.GetTempPath(), "standin-media", "20006.mp4"), log = PubliConfig.LogDir + "\\j3-failed.mp4.log";
+            byte[] clip = File.ReadAllBytes(media);
+            PubliConfig.NewMaxSpeed = 0.001f;
+            PubliConfig.MaxDownloadErrorNum = 1;
+            File.Delete(log);
+            try
+            {
+                MulitThreadDownload d = new MulitThreadDownload(Path.Combine(PubliConfig.DownloadDir, "j3-failed.mp4"), new JJ_DownInfo() { Pinfo = new BilibiliPInfo() { Av = 10005, Cid = 20006, P = 1 } });
+                d.Start();
+                Standin.WaitFor(() => d.progress > 0, 20);
+                File.WriteAllBytes(media, clip.Take(100).ToArray()); // the CDN now holds less than the rest
+                Standin.WaitFor(() => d.isPause, 60);
+                Assert.True(d.isPause);
+                Assert.True(d.isError);
+                Assert.Contains("线程下载失败", File.ReadAllText(log));
+            }
+            finally
+            {
+                File.WriteAllBytes(media, clip);
+                PubliConfig.NewMaxSpeed = 0;
+                PubliConfig.MaxDownloadErrorNum = 30;
+            }
         }
 
         [Fact]

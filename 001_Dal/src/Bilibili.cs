@@ -99,6 +99,7 @@ namespace Dal
                     }
                     obj = Data.ParseData(html, Av, verify);
                 }
+                else throw;
             }
             return obj;
         }
@@ -272,16 +273,15 @@ namespace Dal
                 }
 
                 int ijk = 0;
+                List<string> ts = new List<string>(tmpRegBackUp);
                 foreach (string iu in tmpRegBackUp)
                 {
                     ijk++;
                     MatchCollection deleteSL = Regex.Matches(iu, "\\/\\/upos-hz.{0,}?ucdn=[\\d]+");
 
-                    List<string> ts = new List<string>(tmpRegBackUp);
-
                     if (deleteSL.Count != 0)
                     {
-                        ts.RemoveAt(ijk - 1);
+                        ts.Remove(iu);
                     }
                     oldRegBackUp = ts.ToArray();
                 }
@@ -469,7 +469,7 @@ namespace Dal
                 BilibiliUserInfo uinfo = Common.PublicVar.UserInfo;
                 Mid = uinfo.Mid;
             }
-            int page = 0, count = 0;
+            int page = 0, count = 0, ps = 0;
 
             string url = string.Format("{0}://api.bilibili.com/x/space/arc/search?mid={1}", Common.PubliConfig.HttpProt, Mid);
 
@@ -482,13 +482,14 @@ namespace Dal
                 var dataObj = obj["data"] as Dictionary<string, object>;
                 page = Convert.ToInt32(dataObj["pn"]);
                 count = Convert.ToInt32(dataObj["count"]);
+                ps = Convert.ToInt32(dataObj["ps"]);
             }
 
             int k = 1;
             Dictionary<string, Dictionary<string, string>> t = new Dictionary<string, Dictionary<string, string>>();
             while (count > 0)
             {
-                string newUrl = string.Format("{0}://api.bilibili.com/x/space/arc/search?mid={1}&pn={2}", Common.PubliConfig.HttpProt, Mid, count);
+                string newUrl = string.Format("{0}://api.bilibili.com/x/space/arc/search?mid={1}&pn={2}", Common.PubliConfig.HttpProt, Mid, page++);
                 string newData = Common.NewC.GET_HTTP(newUrl, Common.PubliConfig.BilibiliCookie, false);
                 var newObj = JsonToDictionary.JSONToObject<Dictionary<string, object>>(newData);
                 if (newObj["code"].ToString() == "0")
@@ -510,7 +511,7 @@ namespace Dal
                     }
                 }
 
-                count--;
+                count -= ps;
             }
 
             return t;
@@ -543,7 +544,8 @@ namespace Dal
             if (m.Count == 0) m = Regex.Matches(html, "\"mediaInfo\":{\"id\":(.+?),\"series\":");
             if (m.Count != 0)
             {
-                k = Convert.ToInt32(m[0].Groups[1].Value);
+                Match id = Regex.Match(m[0].Groups[1].Value, "\"mediaInfo\":{\"id\":(\\d+)"); // 页面状态里取番剧ID
+                k = Convert.ToInt32(id.Success ? id.Groups[1].Value : m[0].Groups[1].Value);
             }
             else return -2;
             return k;
@@ -593,7 +595,7 @@ namespace Dal
                     Weekday = Common.NewC.GetDicValue(obj, "weekday").ToString() == "" ? 0 : Convert.ToInt32(Common.NewC.GetDicValue(obj, "weekday")),
                     CreateTime = Common.NewC.GetDicValue(obj, "ctime").ToString(),
                     Season = !obj.ContainsKey("seasons") ? null : ((obj["seasons"] != null && obj["seasons"].GetType() == typeof(ArrayList)) ? obj["seasons"] as ArrayList : null),
-                    Episodes = (obj["episodes"] != null && obj["episodes"].GetType() == typeof(ArrayList)) ? obj["episodes"] as ArrayList : null
+                    Episodes = (obj.ContainsKey("episodes") && obj["episodes"] != null && obj["episodes"].GetType() == typeof(ArrayList)) ? obj["episodes"] as ArrayList : null
                 };
                 if (bs.Title == "") bs.Title = Common.NewC.GetDicValue(obj, "season_title").ToString();
                 bs.Provinces = Common.NewC.GetProvinces(bs.Title);
@@ -616,7 +618,7 @@ namespace Dal
             string url = String.Format("{1}://api.bilibili.com/x/player/pagelist?season_id={0}", SP.SpID, Common.PubliConfig.HttpProt);
             string html = Common.NewC.GET_HTTP(url, "", false);
             Dictionary<string, object> dc = Common.JsonToDictionary.JSONToObject<Dictionary<string, object>>(html);
-            for (int i = 0; i < SP.Episodes.Count; i++)
+            for (int i = 0; SP.Episodes != null && i < SP.Episodes.Count; i++)
             {
                 Dictionary<string, object> childDc = SP.Episodes[i] as Dictionary<string, object>;
                 if (!childDc.ContainsKey("episode_id") && childDc.ContainsKey("id")) childDc.Add("episode_id", childDc["id"]);
@@ -869,15 +871,15 @@ namespace Dal
                 else return 0;
                 url = String.Format("{1}://api.bilibili.com/pgc/view/web/season?season_id={0}&ts={2}", StrID, Common.PubliConfig.HttpProt, Common.NewC.ConvertDateTimeInt(DateTime.Now));
                 html = Common.NewC.GET_HTTP(url, Common.PubliConfig.BilibiliCookie, false);
-                html = Common.NewC.GetString(html, "window.__INITIAL_STATE__=", ";");
+                if (html.Contains("window.__INITIAL_STATE__=")) html = Common.NewC.GetString(html, "window.__INITIAL_STATE__=", ";");
                 Dictionary<string, object> dc = Common.JsonToDictionary.JSONToObject<Dictionary<string, object>>(html);
                 Dictionary<string, object> res = dc["result"] as Dictionary<string, object>;
                 ArrayList listeps = res["episodes"] as ArrayList;
                 foreach (Dictionary<string, object> item in listeps)
                 {
-                    if (item["episode_id"].ToString() == Av.ToString())
+                    if (item["aid"].ToString() == Av.ToString())
                     {
-                        return Convert.ToInt32(item["ep_id"]);
+                        return Convert.ToInt32(item["cid"]);
                     }
                 }
             }

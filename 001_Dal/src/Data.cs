@@ -258,7 +258,7 @@ namespace Dal
                     VideoInfo.Up = Common.NewC.GetString(HtmlCode, @",""name"":""", @"""", false);
                     try
                     {
-                        VideoInfo.Mid = Common.NewC.GetString(HtmlCode, @"""owner"":{""mid"":", @"""", false);
+                        VideoInfo.Mid = Common.NewC.GetString(HtmlCode, @"""owner"":{""mid"":", ",", false);
                     }
                     catch { }
                     if (VideoInfo.Up.Contains("\\"))//搞笑,up主昵称还加反斜杠==...
@@ -348,7 +348,7 @@ namespace Dal
                     int P = 1;
                     foreach (Match rm1 in m1)
                     {
-                        BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = Convert.ToInt32(rm1.Groups[3].Value), PName = HttpUtility.HtmlDecode(string.Format("{0}:{1}", P, Common.NewC.ToGB2312(rm1.Groups[2].Value))), Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = P++ });
+                        BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = GetCidForHtmlCodeOrUrl(new Uri(new Uri(Common.PubliConfig.HttpProt + "://www.bilibili.com/"), rm1.Groups[1].Value).ToString(), VideoInfo.Av, out _), PName = HttpUtility.HtmlDecode(string.Format("{0}:{1}", P, Common.NewC.ToGB2312(rm1.Groups[2].Value))), Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = P++ });
                     }
                     return BilibiliPInfoList;
                 }
@@ -369,8 +369,8 @@ namespace Dal
                         {
                             //2016年末新加一些搞笑页面,直接查详情
                             string Title = "";
-                            int Cid = GetCidForHtmlCodeOrUrl(string.Format(@"http://www.bilibili.com/video/av{0}", rm1.Groups[1].Value.ToString()), VideoInfo.Av, out Title);
-                            BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = Cid, PName = Title == "" ? Common.NewC.ToGB2312(rm1.Groups[2].Value.ToString()) : Title, Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = P++ });
+                            int Cid = GetCidForHtmlCodeOrUrl(string.Format(@"{0}?page={1}", rm1.Groups[5].Value, rm1.Groups[6].Value), VideoInfo.Av, out Title);
+                            BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = Cid, PName = Title == "" ? rm1.Groups[6].Value : Title, Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = P++ });
                         }
                     }
                     return BilibiliPInfoList;
@@ -430,7 +430,7 @@ namespace Dal
                 WebClientObject.Headers.Set("Accept-Language", Common.PubliConfig.Accept_Language);
                 WebClientObject.Headers.Set("Content-Type", "application/x-www-form-urlencoded");
                 WebClientObject.Headers.Set("User-Agent", @"Mozilla/5.0 (Linux; Android 5.1; HG2-CC20c Build/LMY47V; wv) AppleWebKit/537.36 (KHTML, like Gecko) Version/4.0 Chrome/40.0.2214.109 Mobile Safari/537.36 mobile_device_android/4.1.8.1");
-                string UpImgUrlStr = WebClientObject.UploadString(string.Format(@"{0}://api.bilibili.com/x/web-interface/card", Common.PubliConfig.HttpProt), @"",
+                string UpImgUrlStr = WebClientObject.UploadString(string.Format(@"{0}://api.bilibili.com/x/web-interface/card", Common.PubliConfig.HttpProt), "POST",
                         string.Format("mid={0}", VideoInfo.Mid));
                 System.Collections.Generic.Dictionary<string, object> JsonObject = Common.JsonToDictionary.JSONToObject<System.Collections.Generic.Dictionary<string, object>>(UpImgUrlStr);
                 VideoInfo.UpImage = ((Dictionary<string, object>)JsonObject["data"])["face"].ToString();

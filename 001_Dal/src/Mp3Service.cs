@@ -31,7 +31,7 @@ namespace Dal
             {
                 return new ReturnData()
                 {
-                    Code = 0,
+                    Code = -1,
                     Msg = "",
                     Data = ""
                 };

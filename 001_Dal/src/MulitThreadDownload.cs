@@ -136,7 +136,7 @@ namespace Dal
             {
                 try
                 {
-                    foreach (FileStream f in fileStreams)
+                    lock (fileStreams) foreach (FileStream f in fileStreams)
                     {
                         try
                         {
@@ -149,7 +149,7 @@ namespace Dal
                     {
                         try
                         {
-                            t.Abort();
+                            if (t != Thread.CurrentThread) t.Abort();
                         }
                         catch { }
                     }
@@ -183,7 +183,7 @@ namespace Dal
         [MethodImpl(MethodImplOptions.NoInlining)]
         void Thread_Timer()
         {
-            while (!PublicVar.IsExit)
+            while (!PublicVar.IsExit && !isExit)
             {
                 try
                 {
@@ -264,7 +264,7 @@ namespace Dal
         }
 
         public delegate void System_Delegate_FilterURL(List<string> tempUrl, List<string> downUrls);
-        static System_Delegate_FilterURL System_Delegate_FilterURL_Item;
+        System_Delegate_FilterURL System_Delegate_FilterURL_Item;
 
         //委托执行片段
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -281,7 +281,7 @@ namespace Dal
                     request.UserAgent = PubliConfig.HTTP_UserAgent;
                     HttpWebResponse wbdata = (HttpWebResponse)request.GetResponse();
 
-                    if (tempUrl.IndexOf(url) == 0 && fileSize == 0)
+                    if (fileSize == 0)
                     {
                         fileSize = wbdata.ContentLength;
                     }
@@ -445,20 +445,20 @@ namespace Dal
             {
                 string downUrl = downUrls[0];
 
-                allDownloadSize -= downloadLength;
+                Interlocked.Add(ref allDownloadSize, -downloadLength);
                 downloadLength = 0;
 
                 FileInfo fi = new FileInfo(filePath);
                 if (fi.Exists && fi.Length == (length + 1))
                 {
-                    allDownloadSize += fi.Length;
+                    Interlocked.Add(ref allDownloadSize, fi.Length);
                     SetLog(string.Format("{0}线程已完成！", filePath));
                     return true;
                 }
 
                 FileStream fs = null;
                 fs = new FileStream(filePath, System.IO.FileMode.Create);
-                fileStreams.Add(fs);
+                lock (fileStreams) fileStreams.Add(fs);
 
                 var client = new RestClient(downUrl);
                 client.ReadWriteTimeout = 15000;
@@ -485,7 +485,7 @@ namespace Dal
                                 Thread.Sleep(100);
                             }
 
-                            PublicVar.DownLength += nReadSize;
+                            Interlocked.Add(ref PublicVar.DownLength, nReadSize);
                         }
 
                         //使用多线程下载，不够限制流的宽带 ,slow
@@ -494,7 +494,8 @@ namespace Dal
                             Thread.Sleep(100);
                         }
 
-                        allDownloadSize += nReadSize;
+                        Interlocked.Add(ref allDownloadSize, nReadSize);
+                        Interlocked.Add(ref DownLength, nReadSize);
                         downloadLength += nReadSize;
                         fs.Write(nbytes, 0, nReadSize);
                         nReadSize = stream.Read(nbytes, 0, partialLength);

@@ -26,7 +26,7 @@ namespace Site
 {
     class User { public int mid, level, exp, vip, coins, scores, bcoins; public long jointime; public string userid, password, uname, sign; public List<Folder> folders; }
     class Folder { public int fid, media_id; public string name; public List<int> videos; }
-    class Video { public int av, mid, plays; public string title, desc, typename, created, kind; public bool api, needLogin; public List<Part> parts; }
+    class Video { public int av, mid, plays; public string title, desc, typename, created, kind; public bool api, needLogin, links; public List<Part> parts; }
     class Part { public int cid, seconds; public string name; }
     class Season { public int season_id, media_id, finish, weekday; public string title, evaluate, ctime; public List<Episode> episodes; }
     class Episode { public int ep_id, av, cid; public string title; public bool cidFromPagelist; }
@@ -289,6 +289,7 @@ namespace Site
             if (host == "passport.bilibili.com") return Passport(path, q, form, cookies);
             if (host == "account.bilibili.com" || host + path == "api.bilibili.com/User/getUserInfo") return Account(path, user);
             if (host == "live.bilibili.com") return Live(path, user);
+            if (host == "www.bilibili.com" && path.StartsWith("/video/av")) return PartPage(path);
             if (host == "www.bilibili.com" || path.StartsWith("/pgc/") || path == "/x/player/pagelist") return Bangumi(path, q);
             if (path == "/medialist/gateway/base/spaceDetail") return Favourites(q);
             if (path == "/x/space/arc/search") return UpVideos(Int(q, "mid"), q.ContainsKey("pn") ? Int(q, "pn") : 1);
@@ -330,9 +331,21 @@ namespace Site
             html.AppendFormat("<meta itemprop=\"author\" name=\"author\" data-vue-meta=\"true\" content=\"{0}\">\n</head><body>\n", up.uname);
             html.AppendFormat("<li class=\"v-crumbs__item\"><a href=\"//www.bilibili.com/\">&nbsp;\n<li class=\"v-crumbs__item\"><a href=\"//www.bilibili.com/v/{0}/\">&nbsp;\n<li class=\"v-crumbs__item\"><a href=\"//www.bilibili.com/v/{0}/{0}/\">&nbsp;\n", v.typename);
             html.AppendFormat("<div class=\"layout-bd clearfix\" style=\"background-image: url(//cdn.standin.example/cover{0}.png@560w_1050w_1c_100q.png)\"></div>\n", v.av);
-            html.AppendFormat("<select>{0}</select>\n", Options(v));
+            // A page lists its parts as options, or as links to each part's own page.
+            html.Append(v.links ? string.Concat(v.parts.Select((p, i) => string.Format("<a target=\"_blank\" href=\"/video/av{0}/index_{1}.html\" title=\"{2}\">\n", v.av, i + 1, HttpUtility.HtmlEncode(p.name))))
+                : "<select>" + Options(v) + "</select>\n");
             html.AppendFormat("<script>var state = {{\"aid\":{0},\"owner\":{{\"mid\":{1},\"name\":\"{2}\"}}}}</script></body></html>", v.av, up.mid, up.uname);
             return Page(html.ToString());
+        }
+
+        /// <summary>A part's own page (/video/avN/index_K.html): its player names the cid.</summary>
+        static Answer PartPage(string path)
+        {
+            string[] s = path.Substring(9).Split('/');
+            Video v = VideoOf(int.Parse(s[0]));
+            int k = s.Length > 1 && s[1].StartsWith("index_") ? int.Parse(s[1].Substring(6).Replace(".html", "")) : 1;
+            if (v == null || k < 1 || k > v.parts.Count) return new Answer("not found", "text/plain") { Status = 404 };
+            return Page(string.Format("<html><body><embed flashvars=\"cid={0}&aid={1}\"></body></html>", v.parts[k - 1].cid, v.av));
         }
 
         /// <summary>A playurl answer: the durls of a cid, from the one endpoint that serves its kind.</summary>
@@ -347,7 +360,7 @@ namespace Site
             if (kind == "vip") xml.Append("<div class=\"hidden\"></div>");
             xml.AppendFormat("<timelength>{0}</timelength><format>mp4</format>\n<durl>\n<order>1</order>\n<length>{0}</length>\n<size>{1}</size>\n", p.seconds * 1000, size);
             xml.AppendFormat("<url><![CDATA[{0}]]></url>\n", Cdn(cid + ".mp4"));
-            foreach (string h in new[] { "cdn.standin.example", "cdn2.standin.example" })
+            foreach (string h in new[] { "gone.standin.example", "cdn.standin.example", "cdn2.standin.example" }) // the first mirror is down
                 xml.AppendFormat("<backup_url>\n<url><![CDATA[http://{0}/{1}.mp4]]></url>\n</backup_url>\n", h, cid);
             xml.Append("</durl></video>");
             return new Answer(xml.ToString(), "text/xml; charset=utf-8");
@@ -544,7 +557,7 @@ namespace Site
                 int.TryParse(path.Substring(16), out ep);
                 Season s = cat.seasons.FirstOrDefault(x => x.episodes.Any(e => e.ep_id == ep));
                 if (s == null) return Page(notFound);
-                return Page(string.Format("<html><body><script>window.__PGC_STATE__={{\"mediaInfo\":{{\"id\":{0},\"seasonId\":{0},\"title\":\"{1}\"}},\"epInfo\":{{\"id\":{2}}}}}</script></body></html>", s.season_id, s.title, ep));
+                return Page(string.Format("<html><body><script>window.__INITIAL_STATE__={{\"mediaInfo\":{{\"id\":{0},\"seasonId\":{0},\"title\":\"{1}\"}},\"epInfo\":{{\"id\":{2}}}}};(function(){{var s;}}());</script></body></html>", s.season_id, s.title, ep));
             }
             if (path.StartsWith("/bangumi/media/md"))
             {
@@ -607,11 +620,12 @@ namespace Site
         {
             if (UserOf(mid) == null) return Error(-404, "用户不存在");
             List<Video> all = cat.videos.Where(v => v.mid == mid).OrderByDescending(v => v.created).ToList();
-            var vlist = all.Skip((Math.Max(1, pn) - 1) * 30).Take(30).Select(v => new
+            const int ps = 2; // small pages, so that a few videos span several
+            var vlist = all.Skip((Math.Max(1, pn) - 1) * ps).Take(ps).Select(v => new
             {
                 id = v.av, title = v.title, created = (long)(DateTime.Parse(v.created) - new DateTime(1970, 1, 1)).TotalSeconds
             }).ToList();
-            return Ok(new { pn = pn, ps = 30, count = all.Count, vlist = vlist });
+            return Ok(new { pn = pn, ps = ps, count = all.Count, vlist = vlist });
         }
     }
 }

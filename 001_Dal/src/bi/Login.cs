@@ -101,9 +101,11 @@ namespace Dal.bi
             using (HttpWebResponse httpWebResponseGet = (HttpWebResponse)httpWebRequestGet.GetResponse())
             {
                 System.IO.Stream sss = httpWebResponseGet.GetResponseStream();
-                Image image = Image.FromStream(sss);
-                SetCookie(httpWebResponseGet.Cookies);
-                return new Bitmap(image);
+                using (Image image = Image.FromStream(sss))
+                {
+                    SetCookie(httpWebResponseGet.Cookies);
+                    return new Bitmap(image);
+                }
             }
         }
 

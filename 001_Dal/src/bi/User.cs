@@ -89,6 +89,8 @@ namespace Dal.bi
                 }
                 catch
                 {
+                    PubliConfig.BilibiliIsLogin = false;
+                    this.IsLogin = false;
                     return new BilibiliUserInfo() { UName = "未登录" };
                 }
             }
