@@ -76,7 +76,8 @@ namespace Tests
             Assert.Equal("", NewC.GetMD5HashFromFile(Path.Combine(dir, "missing.txt")));
 
             Assert.Equal("ZiZhiQu", NewC.GetProvinces("新疆维吾尔自治区"));
-            Assert.Equal("SiChuanSheng", NewC.GetProvinces("北京市"));
+            Assert.Equal("BeiJingShi", NewC.GetProvinces("北京市"));
+            Assert.Equal("TeBieXingZhengQu", NewC.GetProvinces("香港特别行政区"));
             Assert.Equal("", NewC.GetProvinces("上海"));
         }
 

@@ -68,6 +68,8 @@ namespace Tests
         public void NewC_DownFile_SavesTheFile()
         {
             string path = Path.Combine(Dir, "plain", "cover.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path + ".tmp", "left by a download that broke off");
             NewC.DownFile("http://cdn.standin.example/cover10001.png", path);
             Assert.Equal(Standin.Media("cover10001.png"), File.ReadAllBytes(path));
             Assert.False(File.Exists(path + ".tmp"));
@@ -178,6 +180,40 @@ namespace Tests
                 WaitUntil(() => audio.isComplete);
                 Assert.True(audio.isError);
                 Assert.NotEqual("", audio.errStr);
+            }
+            finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
+        }
+
+        [Fact]
+        public void ADamagedInput_IsKept_AndTheFailureReported()
+        {
+            string broken = Path.Combine(Dir, "broken.flv"), silent = Path.Combine(Dir, "silent.mp4");
+            File.WriteAllText(broken, "not a video");
+            Assert.False(Cffmpeg.MerGer(new List<string> { broken }, Path.Combine(Dir, "m.mp4"), 0, true));
+            Cffmpeg.FormatMp4(broken);
+            Cffmpeg.FlvToMp4(broken);
+            Assert.Equal("not a video", File.ReadAllText(broken));
+
+            var toMp4 = new Common.ffmpeg.FlvToMp4(broken);
+            toMp4.Start();
+            WaitUntil(() => toMp4.isComplete && toMp4.isError);
+            var format = new Common.ffmpeg.FormatMp4(broken);
+            format.Start();
+            WaitUntil(() => format.isComplete && format.isError);
+            var merge = new Common.ffmpeg.MergeVideo(new List<string> { broken }, Path.Combine(Dir, "m2.mp4"));
+            merge.Start();
+            WaitUntil(() => merge.isComplete && merge.isError);
+            Assert.Equal("not a video", File.ReadAllText(broken));
+
+            Run("ffmpeg", "-y -f lavfi -i testsrc=size=64x48:rate=10:duration=3 -c:v libx264 -pix_fmt yuv420p \"" + silent + "\"");
+            string ffmpeg = PubliConfig.FFMPEGFilePath;
+            PubliConfig.FFMPEGFilePath = SlowFfmpeg();
+            try
+            {
+                var audio = new Common.ffmpeg.GenMp3File(silent, Path.Combine(Dir, "silent.mp3"));
+                audio.Start();
+                WaitUntil(() => audio.isComplete);
+                Assert.Equal("生成的MP3文件不完整: 源文件3秒, MP3文件0秒", audio.errStr);
             }
             finally { PubliConfig.FFMPEGFilePath = ffmpeg; }
         }

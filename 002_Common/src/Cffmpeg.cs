@@ -56,11 +56,14 @@ namespace Common
                     if (process.WaitForExit(num))
                         break;
                     num += 600;
+                    try { process.Kill(); } catch { }
                 }
+                int exitCode = process.ExitCode;
                 process.Close();
-                // Pieces are removed only after the merge loop has ended. A failed delete is
+                try { File.Delete(str); } catch { }
+                // Pieces are removed only after a merge that succeeded. A failed delete is
                 // ignored so the remaining files are still tried.
-                if (delFiles)
+                if (delFiles && exitCode == 0)
                 {
                     foreach (string file in Files)
                     {
@@ -73,9 +76,8 @@ namespace Common
                         }
                     }
                 }
-                // True means the encoder exited within the timeout. False comes only from an
-                // exception along the way.
-                return true;
+                // True means the encoder exited within the timeout and without an error.
+                return exitCode == 0;
             }
             catch
             {
@@ -137,7 +139,8 @@ namespace Common
                     // After a timeout the wait grows by 600 ms, and the next attempt uses another
                     // fresh copy.
                     num += 600;
-                    Kill(str1.Replace(".exe", ""));
+                    Kill(Path.GetFileNameWithoutExtension(str1));
+                    try { File.Delete(str1); } catch { }
                 }
                 process.Close();
                 try
@@ -162,8 +165,8 @@ namespace Common
         {
             try
             {
-                // Remuxes into FilePath + ".tmp", deletes the original, then renames the result,
-                // so the file keeps its original name. The wait has no timeout.
+                // Remuxes into FilePath + ".tmp"; only when that succeeded it deletes the original,
+                // then renames the result, so the file keeps its original name. The wait has no timeout.
                 string destFileName = FilePath + ".tmp";
                 Process process = new Process();
                 process.StartInfo.FileName = PubliConfig.FFMPEGFilePath;
@@ -174,8 +177,10 @@ namespace Common
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
                 process.WaitForExit();
+                int exitCode = process.ExitCode;
                 process.Close();
                 Thread.Sleep(2000);
+                if (exitCode != 0 || !File.Exists(destFileName)) { File.Delete(destFileName); return; }
                 File.Delete(FilePath);
                 Thread.Sleep(1000);
                 File.Move(destFileName, FilePath);
@@ -193,7 +198,7 @@ namespace Common
             try
             {
                 // The output name appends ".mp4", so "a.flv" becomes "a.flv.mp4". The source is
-                // deleted afterwards.
+                // deleted afterwards, when the conversion succeeded.
                 string destFileName = FlvFilePath + ".mp4";
                 Process process = new Process();
                 string ss = PubliConfig.TempDir + "\\" + "flvToMp4" + new Random().NextDouble().ToString() + ".exe";
@@ -207,6 +212,7 @@ namespace Common
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
                 process.WaitForExit();
+                int exitCode = process.ExitCode;
                 process.Close();
                 Thread.Sleep(2000);
                 try
@@ -214,7 +220,7 @@ namespace Common
                     File.Delete(ss);
                 }
                 catch { }
-                File.Delete(FlvFilePath);
+                if (exitCode == 0 && File.Exists(destFileName)) File.Delete(FlvFilePath);
             }
             catch
             {

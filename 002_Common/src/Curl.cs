@@ -109,7 +109,6 @@ namespace Common
                     else
                     {
                         SetLog(String.Format("超时->第[{0}]次,重试-->", len + 1), _av, _p, _type);
-                        process.Close();
                         len++;
                     }
                     try
@@ -118,6 +117,7 @@ namespace Common
                         process.Kill();
                     }
                     catch { }
+                    process.Close();
 
                     file = new FileInfo(FilePath);
                     if (file.Exists && file.Length - 1 == Range[1] - Range[0])
@@ -145,12 +145,13 @@ namespace Common
                                 // concatenated, and whose length matches, is copied over FilePath.
                                 foreach (FileInfo fid in new FileInfo(FilePath).Directory.GetFiles())
                                 {
-                                    if (fid.Name.StartsWith( $"{_av}{_p}{_type}") && fid.Length == Range[1] - Range[0])
+                                    if (fid.Name.StartsWith( $"{_av}{_p}{_type}") && fid.Length - 1 == Range[1] - Range[0])
                                     {
                                         try
                                         {
                                             file.Delete();
                                             fid.CopyTo(FilePath);
+                                            return true;
                                         }
                                         catch
                                         {

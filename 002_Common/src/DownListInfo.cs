@@ -29,7 +29,7 @@ namespace Common
                 // leaves it empty.
                 if (_DownListInfo.Count == 0)
                 {
-                    Init();
+                    lock (locker) Init();
                 }
                     
                 return _DownListInfo;
@@ -73,9 +73,8 @@ namespace Common
                 {
                     _DownListInfo.Add(Info);
                 }
-                
+                Save();
             }
-            Save();
         }
         /// <summary>
         /// 删除

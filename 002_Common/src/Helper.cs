@@ -43,6 +43,7 @@ namespace Common
                 p.Start();
                 // Blocks the caller until the converter exits.
                 p.WaitForExit();
+                p.Close();
             }
             catch
             {

@@ -103,7 +103,7 @@ namespace Common
             {
                 try
                 {
-                    string[] SplitKV = item.Split('=');
+                    string[] SplitKV = item.Split(new[] { '=' }, 2);
 
                     if (SplitKV[0].Contains("path")) continue;
                     request.AddCookie(SplitKV[0].Trim().ToString(), SplitKV[1].Trim().ToString());
@@ -141,7 +141,7 @@ namespace Common
 
                 try
                 {
-                    string[] SplitKV = item.Split('=');
+                    string[] SplitKV = item.Split(new[] { '=' }, 2);
                     request.AddCookie(SplitKV[0].Trim().ToString(), SplitKV[1].Trim().ToString());
                 }
                 catch
@@ -346,7 +346,7 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetLog(int Av, double P, int Type, string Data)
         {
-            while (true)
+            for (int tries = 0; tries < 3; tries++)
             {
                 if (PublicVar.IsExit) return;
                 try
@@ -387,8 +387,8 @@ namespace Common
                     WebRequestObject.CookieContainer = new CookieContainer();
                     WebRequestObject.ReadWriteTimeout = 120000;
                     using (HttpWebResponse WebResponse = (HttpWebResponse)WebRequestObject.GetResponse())
+                    using (FileStream Stream = new FileStream(FilePath + ".tmp", FileMode.Create)) // 每次重试都从头写
                     {
-                        FileStream Stream = new FileStream(FilePath + ".tmp", File.Exists(FilePath + ".tmp") ? FileMode.Append : FileMode.Create);
                         Stream ResponseStream = WebResponse.GetResponseStream();
                         int size = 10240;
                         byte[] DownBytes = new byte[size];
@@ -657,11 +657,11 @@ namespace Common
         public static string FormatFileName(string Name)
         {
             string[] Characters = { "<", "\"", "|", @"\", "/", "?", ">", ":", "*", "?", "/", "&", "{", "}", "!" };
+            Name = HttpUtility.HtmlDecode(Name);
             foreach (var item in Characters)
             {
                 Name = Name.Replace(item, "");
             }
-            Name = HttpUtility.HtmlDecode(Name);
             return Name;
         }
         /// <summary>
@@ -872,7 +872,7 @@ namespace Common
         {
             if (name.Contains("直辖市"))
             {
-                return PinYinConverter.Get("四川省");
+                return PinYinConverter.Get("直辖市");
             }
             else if (name.Contains("自治区"))
             {
@@ -880,11 +880,11 @@ namespace Common
             }
             else if (name.Contains("特别行政区"))
             {
-                return PinYinConverter.Get("自治区");
+                return PinYinConverter.Get("特别行政区");
             }
             else if (name.Contains("北京市"))
             {
-                return PinYinConverter.Get("四川省");
+                return PinYinConverter.Get("北京市");
             }
             return "";
         }
@@ -1165,7 +1165,7 @@ namespace Common
                         //设置ie内核
                         key2.SetValue(Name
                             , 9999); //IE9版内核
-                        key.Close();
+                        key2.Close();
                     }
                     catch (Exception e)
                     {

@@ -88,7 +88,9 @@ namespace Common.ffmpeg
                 tt.Start();
 
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0) throw new Exception(string.Format("ffmpeg exit code {0}", exitCode));
 
                 Complete();
 

@@ -91,13 +91,16 @@ namespace Common.ffmpeg
                 tt.Start();
 
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0) throw new Exception(string.Format("ffmpeg exit code {0}", exitCode));
 
                 Complete();
 
             }
             catch (Exception ex)
             {
+                if (File.Exists(fromFilePath)) { File.Delete(saveFilePath); File.Move(fromFilePath, saveFilePath); } // 失败时原文件改回原名
                 isComplete = isError = true;
                 errStr = ex.Message.ToString();
             }

@@ -125,7 +125,7 @@ namespace Common.ffmpeg
         {
             genMp3Duration = GetMp3FileDuration();
 
-            if (genMp3Duration > 0 && duration > 0)
+            if (duration > 0)
             {
                 if ((((float)genMp3Duration / (float)duration) * 100) < 70)
                 { return false; }
@@ -144,8 +144,9 @@ namespace Common.ffmpeg
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardError = true;
                 p.Start();
-                p.WaitForExit();              
                 string line = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                p.Close();
 
                 //抓取视频长度信息   Duration: 03:40:27.29
                 MatchCollection matchs = Regex.Matches(line.ToLower(), @"duration: (\S+), start");

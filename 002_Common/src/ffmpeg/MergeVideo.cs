@@ -131,7 +131,9 @@ namespace Common.ffmpeg
                 tt.Start();
 
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
+                if (exitCode != 0) throw new Exception(string.Format("ffmpeg exit code {0}", exitCode));
 
                 Complete();
 
@@ -182,8 +184,11 @@ namespace Common.ffmpeg
         
         private void Complete()
         {
-            if (isComplete == true) { return; }
-            isComplete = true;
+            lock (files)
+            {
+                if (isComplete == true) { return; }
+                isComplete = true;
+            }
 
 
             while (true)
