@@ -129,15 +129,17 @@ namespace Tests
                 MulitThreadDownload d = new MulitThreadDownload(savePath, new JJ_DownInfo() { Pinfo = new BilibiliPInfo() { Av = 10002, Cid = 20003, P = 1 } });
                 d.Start();
                 Standin.WaitFor(() => d.progress > 50, 20); // both halves under way
-                d.isPause = true; // the pause that the download's own loops read; Stop's aborts alone don't end a thread under Mono
                 d.Stop();
+                float stoppedAt = d.progress;
                 System.Threading.Thread.Sleep(3000);
                 Assert.True(d.isExit);
                 Assert.False(d.isComplete);
                 Assert.InRange(d.progress, 1, 99);
+                Assert.Equal(stoppedAt, d.progress);
                 Assert.False(File.Exists(savePath));
             }
             finally { PubliConfig.NewMaxSpeed = 0; }
+            Download(10002, 20003, "j3-stopped.mp4"); // the same part anew
         }
 
         [Fact]

@@ -132,6 +132,7 @@ namespace Dal
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Stop()
         {
+            isPause = true; // 下载循环据此结束：RestSharp 把 Abort 当作请求错误收下，Mono 下线程不会因此结束
             try
             {
                 try
