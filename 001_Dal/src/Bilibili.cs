@@ -403,7 +403,7 @@ namespace Dal
         /// <returns></returns>
         public static Dictionary<string, Dictionary<string, string>> GetFolderVideo(Dictionary<string, Dictionary<string, string>> FidArry, string InputCode, bool filter = false)
         {
-            if (Convert.ToInt32(InputCode) >= FidArry.Count)
+            if (Convert.ToInt32(InputCode) >= FidArry.Count || Convert.ToInt32(InputCode) < 1)
             {
                 return null;
             }
