@@ -24,43 +24,43 @@ namespace Common
             {
                 NewC.CheckDownloadDir(ToFilesPath);//判断目录
                 // Timeout in ms comes from FileLength: above 214572800 it is 300000, above
-                // 114572800 it is 150000, otherwise 100000. The initial 60000 is always replaced.
-                int num = 60000;
+                // 114572800 it is 150000, otherwise 100000.
+                int timeout;
                 if (FileLength > 214572800)
-                    num = 300000;
+                    timeout = 300000;
                 else if (FileLength > 114572800)
-                    num = 150000;
+                    timeout = 150000;
                 else
-                    num = 100000;
+                    timeout = 100000;
 
-                string str;
+                string listFilePath;
                 Process process;
                 // Repeats until one encoder run exits within the timeout. Each retry writes a new
                 // list file under a new random name and adds 600 ms to the wait.
                 while (true)
                 {
-                    str = PubliConfig.TempDir + "ffmpegGer" + new Random().NextDouble().ToString();
-                    NewC.CheckDownloadDir(str);
-                    File.WriteAllText(str, ListToString(Files));
+                    listFilePath = PubliConfig.TempDir + "ffmpegGer" + new Random().NextDouble().ToString();
+                    NewC.CheckDownloadDir(listFilePath);
+                    File.WriteAllText(listFilePath, ListToString(Files));
                     process = new Process();
                     process.StartInfo.FileName = PubliConfig.FFMPEGFilePath;
                     process.StartInfo.ErrorDialog = false;
                     // The concat demuxer reads the list file, and "-safe 0" allows absolute paths
                     // in it. The streams are copied without re-encoding, and aac_adtstoasc
                     // rewrites ADTS AAC headers for the MP4 container.
-                    process.StartInfo.Arguments = string.Format(@"-f concat -safe 0 -i ""{0}"" -codec copy -bsf:a aac_adtstoasc ""{1}""", str, ToFilesPath);
+                    process.StartInfo.Arguments = string.Format(@"-f concat -safe 0 -i ""{0}"" -codec copy -bsf:a aac_adtstoasc ""{1}""", listFilePath, ToFilesPath);
                     process.StartInfo.UseShellExecute = true;
                     process.StartInfo.CreateNoWindow = false;
                     process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process.Start();
-                    if (process.WaitForExit(num))
+                    if (process.WaitForExit(timeout))
                         break;
-                    num += 600;
+                    timeout += 600;
                     try { process.Kill(); } catch { }
                 }
                 int exitCode = process.ExitCode;
                 process.Close();
-                try { File.Delete(str); } catch { }
+                try { File.Delete(listFilePath); } catch { }
                 // Pieces are removed only after a merge that succeeded. A failed delete is
                 // ignored so the remaining files are still tried.
                 if (delFiles && exitCode == 0)
@@ -83,9 +83,6 @@ namespace Common
             {
                 return false;
             }
-            finally
-            {
-            }
         }
 
         #region 生成合并视频文件txt
@@ -106,26 +103,26 @@ namespace Common
         public static bool GetAudio(string FilesPath, string ToFilesPath, long Mp4FileLength)
         {
             NewC.CheckDownloadDir(ToFilesPath);//判断目录
-            int num = 0;
+            int timeout;
             if (Mp4FileLength > 214572800)
-                num = 300000;
+                timeout = 300000;
             else if (Mp4FileLength > 114572800)
-                num = 150000;
+                timeout = 150000;
             else
-                num = 100000;
+                timeout = 100000;
             try
             {
                 Process process;
-                string str1;
+                string ffmpegCopyPath;
                 while (true)
                 {
                     process = new Process();
                     // Each attempt runs from its own copy of the encoder under a random file name,
                     // giving that run a separate executable name.
-                    str1 = PubliConfig.TempDir + "\\" + "ffmpegGetAuClone" + new Random().NextDouble().ToString() + ".exe";
-                    File.Copy(PubliConfig.FFMPEGFilePath, str1);
+                    ffmpegCopyPath = PubliConfig.TempDir + "\\" + "ffmpegGetAuClone" + new Random().NextDouble().ToString() + ".exe";
+                    File.Copy(PubliConfig.FFMPEGFilePath, ffmpegCopyPath);
                     Thread.Sleep(1000);
-                    process.StartInfo.FileName = str1;
+                    process.StartInfo.FileName = ffmpegCopyPath;
                     // h264_mp4toannexb converts the H.264 stream from MP4 framing to Annex B start
                     // codes.
                     process.StartInfo.Arguments = string.Format("-i \"{0}\" -vcodec copy -acodec copy -vbsf h264_mp4toannexb \"{1}\"", FilesPath, ToFilesPath);
@@ -134,19 +131,19 @@ namespace Common
                     process.StartInfo.CreateNoWindow = false;
                     process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process.Start();
-                    if (process.WaitForExit(num))
+                    if (process.WaitForExit(timeout))
                         break;
                     // After a timeout the wait grows by 600 ms, and the next attempt uses another
                     // fresh copy.
-                    num += 600;
-                    Kill(Path.GetFileNameWithoutExtension(str1));
-                    try { File.Delete(str1); } catch { }
+                    timeout += 600;
+                    Kill(Path.GetFileNameWithoutExtension(ffmpegCopyPath));
+                    try { File.Delete(ffmpegCopyPath); } catch { }
                 }
                 process.Close();
                 try
                 {
                     // Failure to delete the copy does not change the result.
-                    File.Delete(str1);
+                    File.Delete(ffmpegCopyPath);
                 }
                 catch
                 {
@@ -201,10 +198,10 @@ namespace Common
                 // deleted afterwards, when the conversion succeeded.
                 string destFileName = FlvFilePath + ".mp4";
                 Process process = new Process();
-                string ss = PubliConfig.TempDir + "\\" + "flvToMp4" + new Random().NextDouble().ToString() + ".exe";
-                File.Copy(PubliConfig.FFMPEGFilePath,ss);
+                string ffmpegCopyPath = PubliConfig.TempDir + "\\" + "flvToMp4" + new Random().NextDouble().ToString() + ".exe";
+                File.Copy(PubliConfig.FFMPEGFilePath,ffmpegCopyPath);
                 Thread.Sleep(1000);
-                process.StartInfo.FileName = ss;
+                process.StartInfo.FileName = ffmpegCopyPath;
                 process.StartInfo.Arguments = string.Format("-i \"{0}\" -codec copy \"{1}\"", FlvFilePath, destFileName);
                 process.StartInfo.ErrorDialog = false;
                 process.StartInfo.UseShellExecute = true;
@@ -217,7 +214,7 @@ namespace Common
                 Thread.Sleep(2000);
                 try
                 {
-                    File.Delete(ss);
+                    File.Delete(ffmpegCopyPath);
                 }
                 catch { }
                 if (exitCode == 0 && File.Exists(destFileName)) File.Delete(FlvFilePath);
