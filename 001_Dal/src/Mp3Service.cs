@@ -42,8 +42,8 @@ namespace Dal
         public static void analysisClick(int CID, int Type = 0)
         {
             Object obj = new object[] { CID, Type };
-            System.Threading.Thread thbu = new System.Threading.Thread(_analysisClick);
-            thbu.Start(obj);
+            System.Threading.Thread thread = new System.Threading.Thread(_analysisClick);
+            thread.Start(obj);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -264,12 +264,12 @@ namespace Dal
             }
         }
 
-        public delegate void System_Delegate_FilterURL(List<string> tempUrl, List<string> downUrls);
-        System_Delegate_FilterURL System_Delegate_FilterURL_Item;
+        public delegate void FilterURLHandler(List<string> tempUrl, List<string> downUrls);
+        FilterURLHandler filterURLHandler;
 
         //委托执行片段
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void System_Void_FilterURL(List<string> tempUrl, List<string> downUrls)
+        void FilterURL(List<string> tempUrl, List<string> downUrls)
         {
             foreach (string url in tempUrl)
             {
@@ -344,8 +344,8 @@ namespace Dal
                         tempUrl.Add(s);
                     }
 
-                    System_Delegate_FilterURL_Item = new System_Delegate_FilterURL(System_Void_FilterURL);
-                    System_Delegate_FilterURL_Item(tempUrl, downUrls);
+                    filterURLHandler = new FilterURLHandler(FilterURL);
+                    filterURLHandler(tempUrl, downUrls);
 
                     if (downUrls.Count == 0)
                     {
@@ -457,8 +457,7 @@ namespace Dal
                     return true;
                 }
 
-                FileStream fs = null;
-                fs = new FileStream(filePath, System.IO.FileMode.Create);
+                FileStream fs = new FileStream(filePath, System.IO.FileMode.Create);
                 lock (fileStreams) fileStreams.Add(fs);
 
                 var client = new RestClient(downUrl);
@@ -506,7 +505,6 @@ namespace Dal
                 fs.Close();
                 if (isPause) return false;
 
-                FileInfo fi1 = new FileInfo(filePath);
                 if (downloadLength == length + 1 || downloadLength == length)
                 {
                     SetLog(string.Format("{0}线程已完成！", filePath));

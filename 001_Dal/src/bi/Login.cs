@@ -100,8 +100,8 @@ namespace Dal.bi
             }
             using (HttpWebResponse httpWebResponseGet = (HttpWebResponse)httpWebRequestGet.GetResponse())
             {
-                System.IO.Stream sss = httpWebResponseGet.GetResponseStream();
-                using (Image image = Image.FromStream(sss))
+                System.IO.Stream responseStream = httpWebResponseGet.GetResponseStream();
+                using (Image image = Image.FromStream(responseStream))
                 {
                     SetCookie(httpWebResponseGet.Cookies);
                     return new Bitmap(image);
@@ -308,8 +308,8 @@ namespace Dal.bi
         {
             try
             {
-                string df = Aes.Encrypt_AES(PubliConfig.BilibiliCookie);
-                File.WriteAllText(PubliConfig.BilibiliCookieFilePath, df);
+                string encryptedCookie = Aes.Encrypt_AES(PubliConfig.BilibiliCookie);
+                File.WriteAllText(PubliConfig.BilibiliCookieFilePath, encryptedCookie);
             }
             catch
             {

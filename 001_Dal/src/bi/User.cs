@@ -22,7 +22,7 @@ namespace Dal.bi
 
         public BilibiliUserInfo GetUserInfo()
         {
-            int ErroCount = 0;
+            int ErrorCount = 0;
             while (true)
             {
                 try
@@ -80,7 +80,7 @@ namespace Dal.bi
                         return User;
                     }
                     else
-                    if (ErroCount++ > 3)
+                    if (ErrorCount++ > 3)
                     {
                         PubliConfig.BilibiliIsLogin = false;
                         this.IsLogin = false;
