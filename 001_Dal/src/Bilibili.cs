@@ -269,14 +269,12 @@ namespace Dal
 
                 for (int i = 0; i < regBackUp.Count; i++)
                 {
-                    tmpRegBackUp[i] = regBackUp[i].Groups[1].Value.ToString().Trim();
+                    tmpRegBackUp[i] = regBackUp[i].Groups[1].Value.Trim();
                 }
 
-                int ijk = 0;
                 List<string> ts = new List<string>(tmpRegBackUp);
                 foreach (string iu in tmpRegBackUp)
                 {
-                    ijk++;
                     MatchCollection deleteSL = Regex.Matches(iu, "\\/\\/upos-hz.{0,}?ucdn=[\\d]+");
 
                     if (deleteSL.Count != 0)
@@ -427,7 +425,6 @@ namespace Dal
                 {
                     Dictionary<string, object> dataObj = obj["data"] as Dictionary<string, object>;
                     ArrayList medias = dataObj["medias"] as ArrayList;
-                    int i = medias.Count;
                     foreach (Dictionary<string, object> s in medias)
                     {
                         string id = s["id"].ToString();
@@ -447,7 +444,6 @@ namespace Dal
                         else t.Add(k.ToString(), t1);
 
                         k++;
-                        i--;
                     }
                 }
 
@@ -496,18 +492,16 @@ namespace Dal
                 {
                     Dictionary<string, object> dataObj = newObj["data"] as Dictionary<string, object>;
                     ArrayList list = dataObj["vlist"] as ArrayList;
-                    int i = list.Count;
                     foreach (Dictionary<string, object> s in list)
                     {
                         string id = s["id"].ToString();
                         string title = s["title"].ToString();
-                        string plubDate = s["created"].ToString();
+                        string pubDate = s["created"].ToString();
 
-                        Dictionary<string, string> t1 = new Dictionary<string, string>() { { "id", id }, { "title", title }, { "created", plubDate } };
+                        Dictionary<string, string> t1 = new Dictionary<string, string>() { { "id", id }, { "title", title }, { "created", pubDate } };
                         t.Add(k.ToString(), t1);
 
                         k++;
-                        i--;
                     }
                 }
 

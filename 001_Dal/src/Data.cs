@@ -48,7 +48,7 @@ namespace Dal
                 VideoInfo.Up = HttpUtility.HtmlDecode(getDicValue(Temp, "author").ToString());
                 try
                 {
-                    VideoInfo.BilibiliTime = (long)Common.NewC.ConvertDateTimeInt(Convert.ToDateTime(getDicValue(Temp, "created_at").ToString()));
+                    VideoInfo.BilibiliTime = Common.NewC.ConvertDateTimeInt(Convert.ToDateTime(getDicValue(Temp, "created_at").ToString()));
                 }
                 catch (Exception e)
                 {
@@ -253,8 +253,6 @@ namespace Dal
                     VideoInfo.UpSign = Common.NewC.GetString(HtmlCode, @"name=""author"" data-vue-meta=""true"" content=""", @"""", false);
                     if (VideoInfo.Description == string.Empty) VideoInfo.Description = Common.NewC.GetString(HtmlCode, @"<meta  name=""description"" content=""", "&#39;", false);//某些视频半残
                     VideoInfo.Key = Common.NewC.GetString(HtmlCode, @"<meta name=""keywords"" content=""", @""" />", false);
-                    string Temp = Common.NewC.GetString(HtmlCode, @"""owner"":{""mid"":", "'", false);
-                    if (Temp == string.Empty || Temp.Length > 100) Temp = Common.NewC.GetString(HtmlCode, @"""owner"":{""mid"":", @""" />", false);
                     VideoInfo.Up = Common.NewC.GetString(HtmlCode, @",""name"":""", @"""", false);
                     try
                     {
@@ -267,11 +265,11 @@ namespace Dal
                         VideoInfo.Up = "未知";
                     try
                     {
-                        VideoInfo.BilibiliTime = (long)Common.NewC.ConvertDateTimeInt(Convert.ToDateTime(Regex.Matches(HtmlCode, @">\d.*\d:\d.*:\d.[:manx]<\/span>")[0].ToString()));
+                        VideoInfo.BilibiliTime = Common.NewC.ConvertDateTimeInt(Convert.ToDateTime(Regex.Matches(HtmlCode, @">\d.*\d:\d.*:\d.[:manx]<\/span>")[0].ToString()));
                     }
                     catch (Exception e)
                     {
-                        VideoInfo.BilibiliTime = (long)Common.NewC.ConvertDateTimeInt(DateTime.Now);
+                        VideoInfo.BilibiliTime = Common.NewC.ConvertDateTimeInt(DateTime.Now);
                     }
                     VideoInfo.LastUpdateTime = Common.NewC.ConvertDateTimeInt(DateTime.Now);
                     //看下排序
@@ -360,7 +358,7 @@ namespace Dal
                         //2016年末新加一些搞笑页面,不创建就直接爆了...
                         string Title = "";
                         int Cid = GetCidForHtmlCodeOrUrl(HtmlCode, VideoInfo.Av, out Title);
-                        BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = Cid, PName = Title == "" ? "" : Title, Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = 1 });
+                        BilibiliPInfoList.Add(new BilibiliPInfo { Av = VideoInfo.Av, Cid = Cid, PName = Title, Name = VideoInfo.Title, Provinces = Common.NewC.GetProvinces(VideoInfo.Title), P = 1 });
                     }
                     else
                     {
@@ -432,7 +430,7 @@ namespace Dal
                 WebClientObject.Headers.Set("User-Agent", @"Mozilla/5.0 (Linux; Android 5.1; HG2-CC20c Build/LMY47V; wv) AppleWebKit/537.36 (KHTML, like Gecko) Version/4.0 Chrome/40.0.2214.109 Mobile Safari/537.36 mobile_device_android/4.1.8.1");
                 string UpImgUrlStr = WebClientObject.UploadString(string.Format(@"{0}://api.bilibili.com/x/web-interface/card", Common.PubliConfig.HttpProt), "POST",
                         string.Format("mid={0}", VideoInfo.Mid));
-                System.Collections.Generic.Dictionary<string, object> JsonObject = Common.JsonToDictionary.JSONToObject<System.Collections.Generic.Dictionary<string, object>>(UpImgUrlStr);
+                Dictionary<string, object> JsonObject = Common.JsonToDictionary.JSONToObject<Dictionary<string, object>>(UpImgUrlStr);
                 VideoInfo.UpImage = ((Dictionary<string, object>)JsonObject["data"])["face"].ToString();
             }
             catch
