@@ -39,8 +39,7 @@ namespace Dal.Properties
             {
                 if (object.ReferenceEquals(resourceMan, null))
                 {
-                    System.Resources.ResourceManager manager1 = new System.Resources.ResourceManager("Dal.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = manager1;
+                    resourceMan = new System.Resources.ResourceManager("Dal.Properties.Resources", typeof(Resources).Assembly);
                 }
                 return resourceMan;
             }
@@ -51,8 +50,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("__", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("__", resourceCulture);
             }
         }
 
@@ -61,8 +59,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("__0", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("__0", resourceCulture);
             }
         }
 
@@ -71,8 +68,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_0", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_0", resourceCulture);
             }
         }
 
@@ -81,8 +77,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_1", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_1", resourceCulture);
             }
         }
 
@@ -91,8 +86,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_2", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_2", resourceCulture);
             }
         }
 
@@ -101,8 +95,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_3", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_3", resourceCulture);
             }
         }
 
@@ -111,8 +104,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_4", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_4", resourceCulture);
             }
         }
 
@@ -121,8 +113,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_5", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_5", resourceCulture);
             }
         }
 
@@ -131,8 +122,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_6", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_6", resourceCulture);
             }
         }
 
@@ -141,8 +131,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_7", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_7", resourceCulture);
             }
         }
 
@@ -151,8 +140,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_8", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_8", resourceCulture);
             }
         }
 
@@ -161,8 +149,7 @@ namespace Dal.Properties
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                object obj2 = ResourceManager.GetObject("_9", resourceCulture);
-                return (System.Drawing.Bitmap) obj2;
+                return (System.Drawing.Bitmap)ResourceManager.GetObject("_9", resourceCulture);
             }
         }
     }
