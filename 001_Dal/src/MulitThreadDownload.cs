@@ -592,7 +592,7 @@ namespace Dal
                             }
                             catch (Exception ex)
                             {
-                                SetLog(string.Format("删除流失败！{0}:{1}", ex.Message.ToString(), filePath));
+                                SetLog(string.Format("删除流失败！{0}:{1}", ex.Message, filePath));
                             }
                             break;
                         }
@@ -601,7 +601,7 @@ namespace Dal
                             GC.Collect();
                             GC.Collect();
                             Thread.Sleep(1000);
-                            SetLog(string.Format("合并文件失败！{0}:{1}", ex.Message.ToString(), filePath));
+                            SetLog(string.Format("合并文件失败！{0}:{1}", ex.Message, filePath));
                         }
                     }
                 }

@@ -106,7 +106,7 @@ namespace Common
                     string[] SplitKV = item.Split(new[] { '=' }, 2);
 
                     if (SplitKV[0].Contains("path")) continue;
-                    request.AddCookie(SplitKV[0].Trim().ToString(), SplitKV[1].Trim().ToString());
+                    request.AddCookie(SplitKV[0].Trim(), SplitKV[1].Trim());
                 }
                 catch
                 {
@@ -142,7 +142,7 @@ namespace Common
                 try
                 {
                     string[] SplitKV = item.Split(new[] { '=' }, 2);
-                    request.AddCookie(SplitKV[0].Trim().ToString(), SplitKV[1].Trim().ToString());
+                    request.AddCookie(SplitKV[0].Trim(), SplitKV[1].Trim());
                 }
                 catch
                 {
@@ -326,15 +326,15 @@ namespace Common
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string StrToMD5(string str)
         {
-            byte[] Value = Encoding.GetEncoding("utf-8").GetBytes(str);
-            System.Security.Cryptography.MD5 MD5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] _md5 = MD5.ComputeHash(Value);
-            String Value1 = "";
-            for (int i = 0; i < _md5.Length; i++)
+            byte[] bytes = Encoding.GetEncoding("utf-8").GetBytes(str);
+            System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+            byte[] hash = md5.ComputeHash(bytes);
+            String hex = "";
+            for (int i = 0; i < hash.Length; i++)
             {
-                Value1 += _md5[i].ToString("x2");
+                hex += hash[i].ToString("x2");
             }
-            return Value1;
+            return hex;
         }
         /// <summary>
         /// 写入Log
@@ -474,7 +474,6 @@ namespace Common
             // 32位MD5加密
             System.Security.Cryptography.MD5CryptoServiceProvider hashmd5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
             byte[] keyhash = hashmd5.ComputeHash(original);
-            hashmd5 = null;
             return keyhash;
         }
 
@@ -729,13 +728,13 @@ namespace Common
         {
             try
             {
-                Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("Bilibilitoolbox");
-                Microsoft.Win32.RegistryKey Key2 = Key.CreateSubKey(@"shell");
-                Microsoft.Win32.RegistryKey Key3 = Key2.CreateSubKey(@"open");
-                Microsoft.Win32.RegistryKey Key4 = Key3.CreateSubKey(@"command");
-                Key.SetValue("URL Protocol", "");
+                Microsoft.Win32.RegistryKey ProtocolKey = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("Bilibilitoolbox");
+                Microsoft.Win32.RegistryKey ShellKey = ProtocolKey.CreateSubKey(@"shell");
+                Microsoft.Win32.RegistryKey OpenKey = ShellKey.CreateSubKey(@"open");
+                Microsoft.Win32.RegistryKey CommandKey = OpenKey.CreateSubKey(@"command");
+                ProtocolKey.SetValue("URL Protocol", "");
                 string LocalPath = System.Windows.Forms.Application.ExecutablePath;
-                Key4.SetValue("", '"' + LocalPath + "\"" + " -runprotocol -url\"%1\"");
+                CommandKey.SetValue("", '"' + LocalPath + "\"" + " -runprotocol -url\"%1\"");
                 return true;
             }
             catch { return false; }
@@ -1015,9 +1014,9 @@ namespace Common
             var request = new RestRequest(Method.GET);
             request.AddHeader("Referer", "http://www.bilibili.com/");
             IRestResponse response = client.Execute(request);
-            byte[] mGif = response.RawBytes;
-            if (mGif == null) return new Bitmap(1, 1);
-            MemoryStream mStream = new MemoryStream(mGif);
+            byte[] imageBytes = response.RawBytes;
+            if (imageBytes == null) return new Bitmap(1, 1);
+            MemoryStream mStream = new MemoryStream(imageBytes);
             Image img = Image.FromStream(mStream);
             if (CutEllipse)
             {
@@ -1059,9 +1058,9 @@ namespace Common
             string TempPath = PubliConfig.TempDir + PubliConfig.Random;
             var request = new RestRequest(Method.GET);
             IRestResponse response = client.Execute(request);
-            byte[] mGif = response.RawBytes;
-            if (mGif == null) return null;
-            MemoryStream mStream = new MemoryStream(mGif);
+            byte[] imageBytes = response.RawBytes;
+            if (imageBytes == null) return null;
+            MemoryStream mStream = new MemoryStream(imageBytes);
             Image img = Image.FromStream(mStream);
             if (CutEllipse)
             {
@@ -1157,15 +1156,15 @@ namespace Common
             {
                 string Name = Process.GetCurrentProcess().ProcessName + ".exe";
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser;
-                Microsoft.Win32.RegistryKey key2 = key.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
-                if (key2 != null)
+                Microsoft.Win32.RegistryKey emulationKey = key.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+                if (emulationKey != null)
                 {
                     try
                     {
                         //设置ie内核
-                        key2.SetValue(Name
+                        emulationKey.SetValue(Name
                             , 9999); //IE9版内核
-                        key2.Close();
+                        emulationKey.Close();
                     }
                     catch (Exception e)
                     {

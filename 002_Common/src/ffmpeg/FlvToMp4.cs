@@ -99,7 +99,7 @@ namespace Common.ffmpeg
             catch (Exception ex)
             {
                 isComplete = isError = true;
-                errStr = ex.Message.ToString();
+                errStr = ex.Message;
             }
         }
         

@@ -102,7 +102,7 @@ namespace Common.ffmpeg
             {
                 if (File.Exists(fromFilePath)) { File.Delete(saveFilePath); File.Move(fromFilePath, saveFilePath); } // 失败时原文件改回原名
                 isComplete = isError = true;
-                errStr = ex.Message.ToString();
+                errStr = ex.Message;
             }
         }
         

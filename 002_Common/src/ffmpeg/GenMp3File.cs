@@ -87,7 +87,7 @@ namespace Common.ffmpeg
             catch (Exception ex)
             {
                 isError = isComplete = true;
-                errStr = ex.Message.ToString();
+                errStr = ex.Message;
             }
         }
         

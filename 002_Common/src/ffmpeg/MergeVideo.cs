@@ -141,7 +141,7 @@ namespace Common.ffmpeg
             catch (Exception ex)
             {
                 isComplete = isError = true;
-                errStr = ex.Message.ToString();
+                errStr = ex.Message;
             }
         }
         
