@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J8 password sign-in, J9 QR sign-in, J10 account, J11 favourites, J12 uploader's videos, J14 live.</summary>
+    /// <summary>Password sign-in, QR sign-in, account, favourites, uploader's videos, live.</summary>
     public class AccountTests : System.IDisposable
     {
         public AccountTests() { Standin.Use(); }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J13 bangumi: from an episode or a season to its episodes and their cids.</summary>
+    /// <summary>Bangumi: from an episode or a season to its episodes and their cids.</summary>
     public class BangumiTests
     {
         public BangumiTests() { Standin.Use(); }

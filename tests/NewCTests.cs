@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J20: the NewC utilities.</summary>
+    /// <summary>The NewC utilities.</summary>
     public class NewCTests
     {
         public NewCTests() { Standin.Use(); }

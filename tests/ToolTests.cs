@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J4 curl and plain downloads, J5 ffmpeg work, J6 danmaku, and FfmpegIsReady.</summary>
+    /// <summary>Curl and plain downloads, ffmpeg work, danmaku, and FfmpegIsReady.</summary>
     public class ToolTests
     {
         static readonly string Dir = Path.Combine(Path.GetTempPath(), "tool-tests");

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J1 video info, J2 download addresses, J3 multi-thread download, J7 audio address and clicks.</summary>
+    /// <summary>Video info, download addresses, multi-thread download, audio address and clicks.</summary>
     public class VideoTests
     {
         public VideoTests() { Standin.Use(); }
