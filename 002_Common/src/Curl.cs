@@ -72,13 +72,13 @@ namespace Common
             {
                 speed = (int)(PubliConfig.MaxSpeed * 1024 / (PubliConfig.MaxDownThreadNum * PubliConfig.NowTask + 1));
             }
-            int len = 0;
+            int tries = 0;
             // DLength * 30 seconds, in ms. Example: DLength 4 gives 120000.
-            int TmeOut = (int)PubliConfig.DLength * 30 * 1000;//1000毫秒/秒
-            SetLog(string.Format("TimeOut->{0}秒", TmeOut / 1000), _av, _p, _type);
-            // Allows at most 101 counted attempts. One pass can add to len twice, once for a
+            int TimeOut = (int)PubliConfig.DLength * 30 * 1000;//1000毫秒/秒
+            SetLog(string.Format("TimeOut->{0}秒", TimeOut / 1000), _av, _p, _type);
+            // Allows at most 101 counted attempts. One pass can add to tries twice, once for a
             // timeout and once for a failed size check.
-            while (len <= 100)
+            while (tries <= 100)
             {
                 try
                 {
@@ -102,14 +102,14 @@ namespace Common
                     SetLog(string.Format("Curl->>启动参数->{0}",process.StartInfo.Arguments), _av, _p, _type);
                     // Exiting in time needs no action here. Only a timeout counts as an attempt at
                     // this point.
-                    if (process.WaitForExit(TmeOut))
+                    if (process.WaitForExit(TimeOut))
                     {
                         
                     }
                     else
                     {
-                        SetLog(String.Format("超时->第[{0}]次,重试-->", len + 1), _av, _p, _type);
-                        len++;
+                        SetLog(String.Format("超时->第[{0}]次,重试-->", tries + 1), _av, _p, _type);
+                        tries++;
                     }
                     try
                     {
@@ -129,7 +129,7 @@ namespace Common
                         SetLog("进入备用下载线程", _av, _p, _type);
                         // Fetches the same range again into the same file, and the size check is
                         // repeated afterwards.
-                        DownForNet(Url, Range, FilePath, TmeOut,_av, _p, _type);
+                        DownForNet(Url, Range, FilePath, TimeOut,_av, _p, _type);
                         file = new FileInfo(FilePath);
                         if (file.Length - 1 == Range[1] - Range[0])
                         {
@@ -138,7 +138,7 @@ namespace Common
                         else
                         {
                             //当启动强制合并时会把缓存文件里的文件朴素码合并到FilePath
-                            if (len >= 3 && PubliConfig.ForcedEnabled)
+                            if (tries >= 3 && PubliConfig.ForcedEnabled)
                             {
                                 // With forced mode on and at least 3 counted attempts, a file in
                                 // the same directory whose name starts with av, p and type
@@ -163,8 +163,8 @@ namespace Common
                             // The next attempt writes to a new random name in the same directory.
                             // The caller learns it through outTempFileName.
                             FilePath = outTempFileName = file.DirectoryName + $"\\{Ran.NextDouble()}";
-                            SetLog(String.Format("失败->第{0}次->更换文件名->[{1}]重试", len + 1, FilePath), _av, _p, _type);
-                            len++;
+                            SetLog(String.Format("失败->第{0}次->更换文件名->[{1}]重试", tries + 1, FilePath), _av, _p, _type);
+                            tries++;
                         }
                     }
                 }
@@ -174,8 +174,8 @@ namespace Common
                     FileInfo file = new FileInfo(FilePath);
                     // An exception also moves to a new file name and counts as an attempt.
                     FilePath = outTempFileName = file.DirectoryName + $"\\{Ran.NextDouble()}";
-                    SetLog(String.Format("异常->{0}->更换文件名->[{1}]进行->第{2}次重试", ex.ToString(), FilePath, len + 1), _av, _p, _type);
-                    len++;
+                    SetLog(String.Format("异常->{0}->更换文件名->[{1}]进行->第{2}次重试", ex.ToString(), FilePath, tries + 1), _av, _p, _type);
+                    tries++;
                 }
             }
             SetLog(String.Format("失败->[{0}]", FilePath), _av, _p, _type);

@@ -87,16 +87,16 @@ namespace Common
                 }
 
 
-                DirectoryInfo fold = new DirectoryInfo(PubliConfig.LanguageDir);
-                if (!fold.Exists)
+                DirectoryInfo folder = new DirectoryInfo(PubliConfig.LanguageDir);
+                if (!folder.Exists)
                 {
                     // A new folder has no files, so the built-in tables are used and nothing is
                     // written back.
-                    fold.Create();
+                    folder.Create();
                     return;
                 }
 
-                foreach (FileInfo file in fold.GetFiles())
+                foreach (FileInfo file in folder.GetFiles())
                 {
                     if (file.Extension.ToLower() != ".txt") continue;
 

@@ -121,9 +121,9 @@ namespace Dal.bi
             {
                 try
                 {
-                    string[] Msg = Cookies[i].Split('=');
-                    if (Msg[0].Contains("Domain")) continue;
-                    request.AddCookie(Msg[0].Trim().ToString(), Msg[1].Trim().ToString());
+                    string[] Pair = Cookies[i].Split('=');
+                    if (Pair[0].Contains("Domain")) continue;
+                    request.AddCookie(Pair[0].Trim(), Pair[1].Trim());
                 }
                 catch { }
             }

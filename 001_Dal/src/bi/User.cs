@@ -40,7 +40,7 @@ namespace Dal.bi
                         Dictionary<string, object> ret = Dictroom["data"] as Dictionary<string, object>;
                         Dictionary<string, object> Dictretcom = Dictcom["data"] as Dictionary<string, object>;
                         Dictionary<string, object> Level_Info = ret["level_info"] as Dictionary<string, object>;
-                        Dictionary<string, object> vipType = ret["vip"] as Dictionary<string, object>;
+                        Dictionary<string, object> vip = ret["vip"] as Dictionary<string, object>;
                         Dictionary<string, object> nameplate_current = ret["nameplate_current"] as Dictionary<string, object>;
 
                         User = new BilibiliUserInfo()
@@ -71,8 +71,8 @@ namespace Dal.bi
 
                             UserStatus = Dictretcom["status"].ToString(),
 
-                            Official_Verify_Type = Convert.ToInt32(vipType["official_verify_type"]),
-                            Official_Verify_Desc = vipType["official_verify_desc"].ToString()
+                            Official_Verify_Type = Convert.ToInt32(vip["official_verify_type"]),
+                            Official_Verify_Desc = vip["official_verify_desc"].ToString()
                         };
                         PubliConfig.BilibiliIsLogin = true;
                         this.IsLogin = true;
